@@ -10,8 +10,6 @@ namespace Calderix.GUI {
 
 
 
-    public delegate void ChannelSwitchEventHandler(object sender, ChannelSwitchEventArgs e);
-
     public sealed class ChannelSwitchEventArgs : EventArgs {
         int channel;
         bool link;

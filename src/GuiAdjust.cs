@@ -36,7 +36,7 @@ namespace Calderix.GUI {
         private const int minAngle = 0;
         private const int maxAngle = 265;
 
-        GuiAdjustScale scaleType = GuiAdjustScale.Unscaled;
+        GuiAdjustScale scaleType = GuiAdjustScale.Lin;
 
         /// <summary>
         /// Unrecognised names fall back to Unknown, and changeFromData then ignores Dynamic and

@@ -27,6 +27,7 @@ namespace Calderix.GUI
             InputContact,
             Volume,
             Voltage,
+            Temperature,
 
         }
 

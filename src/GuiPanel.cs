@@ -441,7 +441,7 @@ namespace Calderix.GUI
 
 		protected override void OnMouseWheel(MouseEventArgs e)
 		{
-			((HandledMouseEventArgs)e).Handled = true;
+			if (e is HandledMouseEventArgs) ((HandledMouseEventArgs)e).Handled = true;
 			if (zoomActive)
 			{
 				// One standard wheel notch (Delta 120) changes zoom by 0.1.
@@ -523,6 +523,11 @@ namespace Calderix.GUI
 			}
 
 			g.ResetTransform();
+
+			foreach (GuiElementBase e in osd)
+			{
+				if (e.Visible) e.Render(g, imgAttr);
+			}
 
 			// The rubber band is drawn after ResetTransform, because its corners are raw mouse
 			// coordinates, not zoomed content coordinates.

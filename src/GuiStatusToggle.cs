@@ -190,6 +190,11 @@ namespace Calderix.GUI
             }
         }
 
+        public override void ConnectChannelStatus(ChannelStatus status)
+        {
+            this.status = status;
+        }
+
         /// <summary>
         /// Skipped while locked, so data echoed back by the toggle's own click does not redraw it
         /// before the mouse is released.

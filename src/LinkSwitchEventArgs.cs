@@ -4,4 +4,8 @@ namespace Calderix.GUI
   /// Handler for link switch events.
   /// </summary>
   public delegate void LinkSwitchEventHandler(object sender, LinkSwitchEventArgs e);
+
+  public class LinkSwitchEventArgs : System.EventArgs
+  {
+  }
 }

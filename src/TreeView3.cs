@@ -54,6 +54,7 @@ namespace Calderix.GUI
       {
         node = nodeStack.Pop();
         node.Checked = state;
+        node.StateImageIndex = state ? 1 : 0;
         for (int index = 0; index < node.Nodes.Count; ++index)
           nodeStack.Push(node.Nodes[index]);
       }
