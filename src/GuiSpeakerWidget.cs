@@ -331,6 +331,8 @@ namespace Calderix.GUI
                         if (!(ctrlPressed))
                         {
                             locked = true;
+                            last_X = X;
+                            last_Y = Y;
                             delta_x = (int)(e.X / zoom) - dimensions.X;
                             delta_y = (int)(e.Y / zoom) - dimensions.Y;
                         }

@@ -35,8 +35,8 @@ namespace Calderix.GUI
 
     private bool rightMouseDown;
     
-    private int last_X;
-    private int last_Y;
+    protected int last_X;
+    protected int last_Y;
 
     protected bool transparent;
 

@@ -137,6 +137,7 @@ class TestPanel : GuiPanel
     public new void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x, y, 0)); }
     public void Up(int x, int y, MouseButtons b = MouseButtons.Left) { OnMouseUp(new MouseEventArgs(b, 1, x, y, 0)); }
     public void Wheel(int delta) { OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, delta)); }
+    public void Wheel(MouseEventArgs e) { OnMouseWheel(e); }
 
     public new void Click(int x, int y, MouseButtons b = MouseButtons.Left)
     {
