@@ -132,6 +132,10 @@ namespace Calderix.GUI.Example
             speakerWidget.ConnectPosition(new SpeakerPosition(1, 1, false));
             panel.Add(speakerWidget);
 
+            // The stand-in device reports its gains; every element joined to them follows.
+            volume1.Gain = -10;
+            volume2.Gain = -10;
+
             // Data changes only flag the elements; the panel repaints on its next check.
             Timer timer = new Timer();
             timer.Interval = 50;
