@@ -210,16 +210,25 @@ public class ElementTests
     private static bool green(Color c) { return c.A > 100 && c.G > 150 && c.R < 130 && c.B < 60; }
     private static bool grey(Color c) { return c.A > 50 && c.R == c.G && c.G == c.B && c.R >= 90 && c.R <= 110; }
 
+    /// <summary>
+    /// A +6 dB filter at 1 kHz on channel 1, switched on.
+    /// </summary>
+    private static Filter peak()
+    {
+        Filter f = new Filter(1, 1, true);
+        f.Freq = 1000;
+        f.Q = 1.4;
+        f.SetGain(6);
+        return f;
+    }
+
     [Fact]
     public void GraphDrawsTheFilterCurvePerChannelAndRedrawsOnChange()
     {
         GuiGraph graph = new GuiGraph(2);
         graph.Width = 201;
         graph.Height = 101;
-        Filter f = new Filter(1, 1, true);
-        f.Freq = 1000;
-        f.Q = 1.4;
-        f.SetGain(6);
+        Filter f = peak();
         graph.ConnectData(f);
         graph.ConnectData(new Filter(1, 2, true));
 
@@ -256,10 +265,7 @@ public class ElementTests
         graph.Width = 201;
         graph.Height = 101;
         graph.SetIsGroup();
-        Filter f = new Filter(1, 1, true);
-        f.Freq = 1000;
-        f.Q = 1.4;
-        f.SetGain(6);
+        Filter f = peak();
         graph.ConnectDataList(new List<DataType> { f });
         graph.ConnectDataList(new List<DataType> { new Filter(2, 1, true) });
         Bitmap b = T.Render(graph, 201, 101);

@@ -242,6 +242,16 @@ public class ToggleTests
         return d;
     }
 
+    private static GuiStatusToggle statusToggle(GuiWidget w, FunctionStatusType type, params DataType[] data)
+    {
+        GuiStatusToggle st = new GuiStatusToggle(images(), type);
+        st.X = 10;
+        st.Y = 30;
+        st.ConnectData(new List<DataType>(data));
+        w.Add(st);
+        return st;
+    }
+
     private static Color shown(GuiWidget w)
     {
         return T.Render(w, 100, 80).GetPixel(20, 35);
@@ -251,14 +261,10 @@ public class ToggleTests
     public void StatusToggleShowsTheHighestStatusId()
     {
         GuiWidget w = T.Widget(1, 1, true);
-        GuiStatusToggle st = new GuiStatusToggle(images(), FunctionStatusType.Status);
-        st.X = 10;
-        st.Y = 30;
         DeviceStatusDataType device = new DeviceStatusDataType(1, 0, false);
         Controls controls = new Controls(1, 0, false);
         Standby standby = new Standby(1, 0, false);
-        st.ConnectData(new List<DataType> { device, controls, standby });
-        w.Add(st);
+        statusToggle(w, FunctionStatusType.Status, device, controls, standby);
 
         controls.StatusId = 2;
         Assert.Equal(Color.Black.ToArgb(), shown(w).ToArgb());
@@ -272,12 +278,8 @@ public class ToggleTests
         Assert.Equal(Color.Yellow.ToArgb(), shown(w).ToArgb());
 
         GuiWidget w2 = T.Widget(1, 1, true);
-        GuiStatusToggle st2 = new GuiStatusToggle(images(), FunctionStatusType.Status);
-        st2.X = 10;
-        st2.Y = 30;
         JalsatiaAmpStatus amp = new JalsatiaAmpStatus(1, 0, false);
-        st2.ConnectData(new List<DataType> { device, amp });
-        w2.Add(st2);
+        statusToggle(w2, FunctionStatusType.Status, device, amp);
         amp.StatusId = 2;
         Assert.Equal(Color.Black.ToArgb(), shown(w2).ToArgb());
         amp.StatusId = 0;
@@ -289,25 +291,17 @@ public class ToggleTests
     public void FunctionToggleLightsWhenAnyItemIsOnAndSwitchesGeneratorsOff()
     {
         GuiWidget w = T.Widget(2, 1, false);
-        GuiStatusToggle eq = new GuiStatusToggle(images(), FunctionStatusType.Equalizer);
-        eq.X = 10;
-        eq.Y = 30;
         Filter f1 = new Filter(1, 1, true), f2 = new Filter(1, 1, true);
-        eq.ConnectData(new List<DataType> { f1, f2 });
-        w.Add(eq);
+        statusToggle(w, FunctionStatusType.Equalizer, f1, f2);
         f2.On = true;
         Assert.Equal(Color.Yellow.ToArgb(), shown(w).ToArgb());
         f2.On = false;
         Assert.Equal(Color.Red.ToArgb(), shown(w).ToArgb());
 
         GuiWidget w2 = T.Widget(1, 1, true);
-        GuiStatusToggle gen = new GuiStatusToggle(images(), FunctionStatusType.Generator);
-        gen.X = 10;
-        gen.Y = 30;
         Generator g = new Generator(1, 1, true);
         GeneratorSwitch gs = new GeneratorSwitch(1, 1, true);
-        gen.ConnectData(new List<DataType> { g, gs });
-        w2.Add(gen);
+        GuiStatusToggle gen = statusToggle(w2, FunctionStatusType.Generator, g, gs);
         List<bool> changes = new List<bool>();
         gen.ValueChanged += (s, e) => changes.Add(e.Value);
         g.Noise = true;
