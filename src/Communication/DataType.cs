@@ -5,7 +5,8 @@ namespace Calderix.Communication.Types
 {
     /// <summary>
     /// One value block of a device channel. A setter stores the value and raises NewData only when
-    /// the value changes; Remove raises Removed when the item goes away.
+    /// the value changes, an array setter on every set, as an array handed in again may hold new
+    /// values; Remove raises Removed when the item goes away.
     /// </summary>
     public abstract class DataType
     {

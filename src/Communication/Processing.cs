@@ -17,7 +17,21 @@ namespace Calderix.Communication.Types
         public int Freq { get { return freq; } set { Set(ref freq, value); } }
         public double Q { get { return q; } set { Set(ref q, value); } }
         public bool On { get { return on; } set { Set(ref on, value); } }
-        public bool MasterOn { get { return masterOn; } set { Set(ref masterOn, value); } }
+
+        /// <summary>
+        /// The EQ master switch: switches the filter on or off with it.
+        /// </summary>
+        public bool MasterOn
+        {
+            get { return masterOn; }
+            set
+            {
+                if (value == masterOn && value == on)
+                    return;
+                masterOn = on = value;
+                EmitNewData();
+            }
+        }
 
         /// <summary>
         /// Sets the gain and switches the filter on.

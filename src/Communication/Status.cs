@@ -39,8 +39,8 @@ namespace Calderix.Communication.Types
         }
 
         public int StatusId { get { return statusId; } set { Set(ref statusId, value); } }
-        public bool[] AmpStatArray { get { return ampStatArray; } set { Set(ref ampStatArray, value); } }
-        public bool[] InputStatArray { get { return inputStatArray; } set { Set(ref inputStatArray, value); } }
+        public bool[] AmpStatArray { get { return ampStatArray; } set { ampStatArray = value; EmitNewData(); } }
+        public bool[] InputStatArray { get { return inputStatArray; } set { inputStatArray = value; EmitNewData(); } }
         public double Temperature { get { return temperature; } set { Set(ref temperature, value); } }
         public bool TemperatureValid { get { return temperatureValid; } set { Set(ref temperatureValid, value); } }
         public int Voltage { get { return voltage; } set { Set(ref voltage, value); } }
@@ -221,6 +221,6 @@ namespace Calderix.Communication.Types
         {
         }
 
-        public int[] SignalArray { get { return signalArray; } set { Set(ref signalArray, value); } }
+        public int[] SignalArray { get { return signalArray; } set { signalArray = value; EmitNewData(); } }
     }
 }

@@ -17,8 +17,8 @@ namespace Calderix.Communication.Types
     }
 
     /// <summary>
-    /// Channel gain and switches. GainDelta holds the change of the last gain set until a link
-    /// hands it on and calls ResetDelta. DisableLinks and EnableLinks tell link buttons to leave a
+    /// Channel gain and switches. GainDelta is the gain change that the NewData being raised
+    /// reports: a switch change reports none, and a link calls ResetDelta once it hands it on. DisableLinks and EnableLinks tell link buttons to leave a
     /// group write alone.
     /// </summary>
     public sealed class Volume : DataType
@@ -55,11 +55,18 @@ namespace Calderix.Communication.Types
             gainDelta = 0;
         }
 
-        public bool On { get { return on; } set { Set(ref on, value); } }
-        public bool Inv { get { return inv; } set { Set(ref inv, value); } }
-        public bool Phantom { get { return phantom; } set { Set(ref phantom, value); } }
-        public bool Plus12dB { get { return plus12dB; } set { Set(ref plus12dB, value); } }
-        public bool Plus24dBMic { get { return plus24dBMic; } set { Set(ref plus24dBMic, value); } }
+        public bool On { get { return on; } set { setSwitch(ref on, value); } }
+        public bool Inv { get { return inv; } set { setSwitch(ref inv, value); } }
+        public bool Phantom { get { return phantom; } set { setSwitch(ref phantom, value); } }
+        public bool Plus12dB { get { return plus12dB; } set { setSwitch(ref plus12dB, value); } }
+        public bool Plus24dBMic { get { return plus24dBMic; } set { setSwitch(ref plus24dBMic, value); } }
+
+        private void setSwitch(ref bool field, bool value)
+        {
+            if (value != field)
+                gainDelta = 0;
+            Set(ref field, value);
+        }
 
         public void EmitWillEdit()
         {

@@ -180,9 +180,12 @@ public class ElementTests
         Signals signals = new Signals(1, 0, false);
         GuiLedBar bar = new GuiLedBar(null, images, 1);
         bar.ConnectData(signals);
-        signals.SignalArray = new[] { 0, -10 };
+        int[] levels = { 0, -10 };
+        signals.SignalArray = levels;
         Assert.Equal(Color.Lime.ToArgb(), pixel(bar, 10, 10, 5, 5));
-        signals.SignalArray = new[] { 0, 5 };
+        // The device may fill the same array with new levels and hand it in again.
+        levels[1] = 5;
+        signals.SignalArray = levels;
         Assert.Equal(Color.Blue.ToArgb(), pixel(bar, 10, 10, 5, 5));
         signals.SignalArray = new[] { 0, -50 };
         Assert.Equal(0, pixel(bar, 10, 10, 5, 5));
@@ -198,7 +201,7 @@ public class ElementTests
     /// <summary>
     /// Whether some pixel within 2 px of (x, y) passes the test.
     /// </summary>
-    private static bool near(Bitmap b, int x, int y, Func<Color, bool> test)
+    internal static bool near(Bitmap b, int x, int y, Func<Color, bool> test)
     {
         for (int i = x - 2; i <= x + 2; i++)
             for (int j = y - 2; j <= y + 2; j++)
@@ -206,14 +209,14 @@ public class ElementTests
         return false;
     }
 
-    private static bool red(Color c) { return c.A > 100 && c.R > 150 && c.G < 60 && c.B < 60; }
+    internal static bool red(Color c) { return c.A > 100 && c.R > 150 && c.G < 60 && c.B < 60; }
     private static bool green(Color c) { return c.A > 100 && c.G > 150 && c.R < 130 && c.B < 60; }
     private static bool grey(Color c) { return c.A > 50 && c.R == c.G && c.G == c.B && c.R >= 90 && c.R <= 110; }
 
     /// <summary>
     /// A +6 dB filter at 1 kHz on channel 1, switched on.
     /// </summary>
-    private static Filter peak()
+    internal static Filter peak()
     {
         Filter f = new Filter(1, 1, true);
         f.Freq = 1000;

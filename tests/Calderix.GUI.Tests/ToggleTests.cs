@@ -62,16 +62,23 @@ public class ToggleTests
     public void SpecialFlagsEqualizerMasterSystemDelayAndAmpStandby()
     {
         GuiWidget w = T.Widget(1, 1, true);
-        Filter f = new Filter(1, 1, true);
+        Filter f = ElementTests.peak();
+        f.On = false;
+        GuiGraph graph = new GuiGraph(1);
+        graph.Width = 201;
+        graph.Height = 101;
+        graph.ConnectData(f);
         GuiToggleButton master = toggle(w, "EqualizerMasterSwitch", f);
+        // The master switch switches the filters and shows whether any is on, worked out when drawn.
         T.Click(w, 12, 32);
-        Assert.True(f.MasterOn);
-        // The master switch shows whether any filter is on, worked out when drawn.
-        T.Render(w, 100, 80);
-        Assert.False(master.Value);
-        f.On = true;
+        Assert.True(f.MasterOn && f.On);
         T.Render(w, 100, 80);
         Assert.True(master.Value);
+        Assert.True(ElementTests.near(T.Render(graph, 201, 101), 121, 25, ElementTests.red));
+        T.Click(w, 12, 32);
+        Assert.False(f.MasterOn || f.On);
+        T.Render(w, 100, 80);
+        Assert.False(master.Value);
 
         GuiWidget w2 = T.Widget(1, 1, true);
         SystemDelay delay = new SystemDelay(1, 1, true, 100);
@@ -150,6 +157,11 @@ public class ToggleTests
         Assert.True(lt.Value);
         v1.Gain = -5;
         Assert.Equal(-5, v2.Gain);
+        // A switch hands on no gain step, only On.
+        v2.Inv = true;
+        v2.On = true;
+        Assert.Equal(-5, v1.Gain);
+        Assert.True(v1.On);
         v2.Gain = -8;
         Assert.Equal(-8, v1.Gain);
 
