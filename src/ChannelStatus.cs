@@ -221,7 +221,7 @@ namespace Calderix.GUI
             {
                 for (int jCh = 0; jCh < numChannels; ++jCh)
                 {
-                    byte mask = (byte)Math.Pow(2, jCh);
+                    int mask = (int)Math.Pow(2, jCh);
                     if ((buf[iCh] & mask) == mask)
                         links[iCh][jCh] = true;
                     else

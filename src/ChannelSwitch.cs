@@ -172,7 +172,8 @@ namespace Calderix.GUI {
                 }
                 usename = usename + "...";
             }
-            g.DrawString(usename, font, new SolidBrush(color), this.X + 3, this.Y + 3);
+            using (SolidBrush brush = new SolidBrush(color))
+                g.DrawString(usename, font, brush, this.X + 3, this.Y + 3);
 
         }
     }

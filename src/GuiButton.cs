@@ -25,6 +25,7 @@ namespace Calderix.GUI {
         Image on;
 
         Timer repeatTimer;
+        bool repeated = false;
 
         GuiButtonType type;
         private string text = "";
@@ -120,6 +121,7 @@ namespace Calderix.GUI {
                         this.changeConnectedData();
 
                         if (repeatEnabled) {
+                            this.repeated = false;
                             this.repeatTimer = new Timer();
                             this.repeatTimer.Interval = this.Repeat;
                             this.repeatTimer.Tick += new EventHandler(repeatTimer_Tick);
@@ -131,6 +133,7 @@ namespace Calderix.GUI {
                 if (mouseDown) {
                     if (repeatTimer != null) {
                         repeatTimer.Stop();
+                        repeatTimer.Dispose();
                     }
                     repeatTimer = null;
 
@@ -147,6 +150,7 @@ namespace Calderix.GUI {
             // Ticks while the pointer is dragged off the button do nothing, but the timer keeps
             // running until release.
             if (buttonDown) {
+                repeated = true;
                 if (this.Clicked != null) {
                     this.Clicked(this, new EventArgs());
                 }
@@ -177,6 +181,7 @@ namespace Calderix.GUI {
             if (mouseDown) {
                 if (repeatTimer != null) {
                     repeatTimer.Stop();
+                    repeatTimer.Dispose();
                 }
                 repeatTimer = null;
 
@@ -186,10 +191,10 @@ namespace Calderix.GUI {
 
                 RectangleF rect = RectangleTools.Zoom(dimensions, zoom, offset_x, offset_y, view_x, view_y);
 
-                // In repeat mode Clicked already fired on each tick, so it is not fired again on
-                // release.
+                // In repeat mode Clicked already fired on each tick, so it is fired on release
+                // only when no tick has fired yet.
                 if (rect.IntersectsWith(new Rectangle(e.Location.X, e.Location.Y, 0, 0))) {
-                    if (!repeatEnabled) {
+                    if (!repeatEnabled || !repeated) {
                         if (this.Clicked != null) {
                             this.Clicked(this, new EventArgs());
                         }
@@ -285,7 +290,8 @@ namespace Calderix.GUI {
                     }
                     usetext = usetext + "...";
                 }
-                g.DrawString(usetext, font, new SolidBrush(color), this.X + fontOffsetX, this.Y + fontOffsetY);
+                using (SolidBrush brush = new SolidBrush(color))
+                    g.DrawString(usetext, font, brush, this.X + fontOffsetX, this.Y + fontOffsetY);
             }
         }
     }

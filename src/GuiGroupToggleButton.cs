@@ -185,7 +185,7 @@ namespace Calderix.GUI
 
         /// <summary>
         /// In move mode the button is drawn at 30% alpha; the new ImageAttributes replaces the one
-        /// passed in.
+        /// passed in and is disposed after drawing.
         /// </summary>
         public override void Render(Drawing.Graphics g, Imaging.ImageAttributes ia) {            
             if (this.moveActive) {
@@ -196,13 +196,18 @@ namespace Calderix.GUI
             }
 
             base.Render(g, ia);
+            if (this.moveActive) {
+                ia.Dispose();
+            }
 
             // A thin border marks a drag in progress, and a thick border marks armed move mode.
             if (this.moving) {
-                g.DrawRectangle(new Drawing.Pen(new Drawing.SolidBrush(Drawing.Color.LightBlue), 2), dimensions);
+                using (Drawing.Pen pen = new Drawing.Pen(Drawing.Color.LightBlue, 2))
+                    g.DrawRectangle(pen, dimensions);
             }
             else if (this.moveActive) {
-                g.DrawRectangle(new Drawing.Pen(new Drawing.SolidBrush(Drawing.Color.LightBlue), 4), dimensions);
+                using (Drawing.Pen pen = new Drawing.Pen(Drawing.Color.LightBlue, 4))
+                    g.DrawRectangle(pen, dimensions);
             }
         }
 

@@ -103,7 +103,8 @@ namespace Calderix.GUI
             }
             g.DrawImage(img, this.dimensions);
             drawBorder(g, img);
-            g.DrawString(this.text, font, new Drawing.SolidBrush(color), this.X + 3, this.Y + 3);
+            using (Drawing.SolidBrush brush = new Drawing.SolidBrush(color))
+                g.DrawString(this.text, font, brush, this.X + 3, this.Y + 3);
         }
     }
 }

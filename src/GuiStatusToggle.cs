@@ -98,8 +98,7 @@ namespace Calderix.GUI
                         GeneratorSwitch genSw = generatorSwitch;
                         genSw.On = false;
                         lastStatusId = 0;
-                        // Assumes imgList holds key 0; with an empty image list this throws,
-                        // because imgList stays null.
+                        // imgList always holds key 0; an empty image list gets the blank pair there.
                         on = imgList[0].ImgOn;
                         off = imgList[0].ImgOff;
                         update = true;
@@ -135,8 +134,8 @@ namespace Calderix.GUI
         }
 
         /// <summary>
-        /// An empty image list leaves imgList null and uses blank 32x16 bitmaps; any later status
-        /// change that indexes imgList then fails.
+        /// An empty image list uses blank 32x16 bitmaps, kept as the images of id 0; a status id
+        /// without images keeps the images shown.
         /// </summary>
         public GuiStatusToggle(Dictionary<int, StatusToggleState> imgList, FunctionStatusType functionStatusType)
         {
@@ -156,6 +155,7 @@ namespace Calderix.GUI
             { 
                 off = new Bitmap(32, 16);
                 on = new Bitmap(32, 16);
+                this.imgList = new Dictionary<int, StatusToggleState> { { 0, new StatusToggleState(0, on, off) } };
             }
 
             this.functionStatusType = functionStatusType;
@@ -322,12 +322,12 @@ namespace Calderix.GUI
                     }
                 }
             }
-            // Amp status is not included in this comparison, unlike the device status case.
             if (sender is Controls)
             {
                 Controls controls = (Controls)sender;
                 DeviceStatusDataType deviceStatus = getDeviceStatus();
                 Standby standby = getStandby();
+                JalsatiaAmpStatus bampStatus = getJalsatiaAmpStatus();
 
                 idx = controls.GetStatusId();
                 if (deviceStatus != null)
@@ -344,18 +344,29 @@ namespace Calderix.GUI
                         idx = standby.GetStatusId();
                     }
                 }
+                if (bampStatus != null)
+                {
+                    if (bampStatus.GetStatusId() > idx)
+                    {
+                        idx = bampStatus.GetStatusId();
+                    }
+                }
             }
             if (sender is Standby)
             {
                 Standby standby = (Standby)sender;
                 Controls controls = getControls();
                 DeviceStatusDataType deviceStatus = getDeviceStatus();
+                JalsatiaAmpStatus bampStatus = getJalsatiaAmpStatus();
 
-                // Standby contributes id 1 only while in standby; otherwise idx starts from the
-                // last shown id before the comparisons.
+                // Standby contributes id 1 while in standby and id 0 otherwise.
                 if (standby.IsStandby)
                 {
                     idx = 1;
+                }
+                else
+                {
+                    idx = 0;
                 }
                 if (deviceStatus != null)
                 {
@@ -371,12 +382,20 @@ namespace Calderix.GUI
                         idx = controls.GetStatusId();
                     }
                 }
+                if (bampStatus != null)
+                {
+                    if (bampStatus.GetStatusId() > idx)
+                    {
+                        idx = bampStatus.GetStatusId();
+                    }
+                }
             }
             if (sender is JalsatiaAmpStatus)
             {
                 JalsatiaAmpStatus bampStatus = (JalsatiaAmpStatus)sender;
                 Controls controls = getControls();
                 DeviceStatusDataType deviceStatus = getDeviceStatus();
+                Standby standby = getStandby();
 
                 idx = bampStatus.GetStatusId();
                 if (deviceStatus != null)
@@ -391,6 +410,13 @@ namespace Calderix.GUI
                     if (controls.GetStatusId() > idx)
                     {
                         idx = controls.GetStatusId();
+                    }
+                }
+                if (standby != null)
+                {
+                    if (standby.GetStatusId() > idx)
+                    {
+                        idx = standby.GetStatusId();
                     }
                 }
             }
@@ -478,9 +504,8 @@ namespace Calderix.GUI
                     }
                 }
             }
-            // Images are reloaded only on a change to a non-negative id; the id must be a key in
-            // imgList or the lookup throws.
-            if ((idx >= 0) && (lastStatusId != idx))
+            // Images are reloaded only on a change to a non-negative id that imgList holds.
+            if ((idx >= 0) && (lastStatusId != idx) && imgList.ContainsKey(idx))
             {
                 on = imgList[idx].ImgOn;
                 off = imgList[idx].ImgOff;
@@ -619,8 +644,9 @@ namespace Calderix.GUI
                     txtColor = CalderixColors.TextButtonUnpressed;
                 }
 
-                // Text colour follows the pressed state; a new brush is created on every render.
-                g.DrawString(text, font, new System.Drawing.SolidBrush(txtColor), this.X + 3, this.Y + 3);
+                // Text colour follows the pressed state.
+                using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(txtColor))
+                    g.DrawString(text, font, brush, this.X + 3, this.Y + 3);
             }
         }
     }

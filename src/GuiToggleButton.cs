@@ -221,9 +221,10 @@ namespace Calderix.GUI
             {
                 foreach (DataType data in dataList)
                 {
-                    // Unlike the single-item overload, this adds without taking the ConnectedData
-                    // lock.
-                    ConnectedData.Add(data);
+                    lock (ConnectedData)
+                    {
+                        ConnectedData.Add(data);
+                    }
                     //Change event for Button, e.g. value from device
                     data.NewData += new EventHandler(changed);
                     data.Removed += new EventHandler(data_Removed);
@@ -802,6 +803,7 @@ namespace Calderix.GUI
         {
             // Suppresses the feedback echo from the writes below, see soft_locked.
             soft_locked = true;
+            lock (ConnectedData)    //prevent changing while accessing
             foreach (DataType data in ConnectedData)
             {
                 bool state = false;
@@ -1065,8 +1067,9 @@ namespace Calderix.GUI
 
             g.DrawImage(img, dimensions, 0, 0, dimensions.Width, dimensions.Height, GraphicsUnit.Pixel, ia);
             drawBorder(g, img);
-            // This restores only the local reference; the ImageAttributes created for the faded
-            // draw is not reused.
+            // The ImageAttributes created for the faded draw is disposed, and ia points back at the
+            // caller's.
+            if (ia != atr) ia.Dispose();
             ia = atr;
 
             if (text != "")
@@ -1090,8 +1093,8 @@ namespace Calderix.GUI
                     text = text + "...";
                 }
 
-                SolidBrush brush = new SolidBrush(col);
-                g.DrawString(text, font, brush, X + fontOffsetX, Y + fontOffsetY);
+                using (SolidBrush brush = new SolidBrush(col))
+                    g.DrawString(text, font, brush, X + fontOffsetX, Y + fontOffsetY);
             }
         }
     }

@@ -54,6 +54,11 @@ public class ElementTests
         Assert.Equal(-clicks, v.Gain);
         T.Pump(100);
         Assert.Equal(-clicks, v.Gain);
+        // Released before the first tick, the press still counts as a click.
+        down.Repeat = 10000;
+        clicks = 0;
+        T.Click(w2, 12, 32);
+        Assert.Equal(1, clicks);
     }
 
     [Fact]

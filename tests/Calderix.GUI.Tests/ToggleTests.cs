@@ -291,10 +291,21 @@ public class ToggleTests
 
         GuiWidget w2 = T.Widget(1, 1, true);
         JalsatiaAmpStatus amp = new JalsatiaAmpStatus(1, 0, false);
-        statusToggle(w2, FunctionStatusType.Status, device, amp);
+        Controls controls2 = new Controls(1, 0, false);
+        Standby standby2 = new Standby(1, 0, false);
+        statusToggle(w2, FunctionStatusType.Status, device, amp, controls2, standby2);
         amp.StatusId = 2;
         Assert.Equal(Color.Black.ToArgb(), shown(w2).ToArgb());
+        // Whichever item changes, the amp status and standby count as well.
+        controls2.StatusId = 1;
+        controls2.StatusId = 0;
+        Assert.Equal(Color.Black.ToArgb(), shown(w2).ToArgb());
+        standby2.IsStandby = true;
+        Assert.Equal(Color.Black.ToArgb(), shown(w2).ToArgb());
         amp.StatusId = 0;
+        Assert.Equal(Color.Yellow.ToArgb(), shown(w2).ToArgb());
+        standby2.IsStandby = false;
+        Assert.Equal(Color.Red.ToArgb(), shown(w2).ToArgb());
         device.StatusId = 1;
         Assert.Equal(Color.Yellow.ToArgb(), shown(w2).ToArgb());
     }
@@ -327,5 +338,13 @@ public class ToggleTests
         Assert.False(gs.On);
         Assert.Equal(new List<bool> { true, false }, changes);
         Assert.Equal(Color.Red.ToArgb(), shown(w2).ToArgb());
+
+        // Without images the toggle keeps its blank pair and still switches generators off.
+        GuiStatusToggle blank = new GuiStatusToggle(new Dictionary<int, StatusToggleState>(), FunctionStatusType.Generator);
+        blank.ConnectData(g);
+        w2.Add(blank);
+        g.Noise = true;
+        blank.Value = false;
+        Assert.Equal(0, g.Flags);
     }
 }
