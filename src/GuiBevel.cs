@@ -56,6 +56,8 @@ namespace Calderix.GUI {
                 g.DrawImage(img, new Rectangle(0, y, stretch, 1), 0, stretch + 1, stretch, 1, GraphicsUnit.Pixel, a);
                 g.DrawImage(img, new Rectangle(this.Width - stretch, y, stretch, 1), img.Width - stretch, stretch + 1, stretch, 1, GraphicsUnit.Pixel, a);
             }
+            a.Dispose();
+            g.Dispose();
         }
 
         public override void Render(Graphics g, ImageAttributes ia) {

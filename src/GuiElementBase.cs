@@ -151,8 +151,9 @@ namespace Calderix.GUI
             }
 
             // The border colour is the pixel at the detected top-left corner, darkened to 80% per
-            // channel. For example, R=200 becomes 160.
-            Color imageColor = bmp.GetPixel(left, top);
+            // channel. For example, R=200 becomes 160. Without an opaque pixel the last row or
+            // column stands in for the corner.
+            Color imageColor = bmp.GetPixel(Math.Min(left, bmp.Width - 1), Math.Min(top, bmp.Height - 1));
 
             // reduce colors
             float c = 0.8f;
@@ -160,8 +161,8 @@ namespace Calderix.GUI
             float gr = imageColor.G * c;
             float b = imageColor.B * c;
 
-            Pen borderPen = new Pen(Color.FromArgb(255, (int)r, (int)gr, (int)b));
-            g.DrawRectangle(borderPen, borderRectangle);
+            using (Pen borderPen = new Pen(Color.FromArgb(255, (int)r, (int)gr, (int)b)))
+                g.DrawRectangle(borderPen, borderRectangle);
         }
 
         protected void drawBorder(Graphics g, Image baseImage)

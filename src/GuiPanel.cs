@@ -528,13 +528,16 @@ namespace Calderix.GUI
 			{
 				if (e.Visible) e.Render(g, imgAttr);
 			}
+			imgAttr.Dispose();
 
 			// The rubber band is drawn after ResetTransform, because its corners are raw mouse
 			// coordinates, not zoomed content coordinates.
 			if (mouseSelectionActive)
 			{
-				g.FillRectangle(new SolidBrush(Color.FromArgb(50, Color.White)), selectionRectangle);
-				g.DrawRectangle(new Pen(new SolidBrush(Color.FromArgb(100, Color.White))), selectionRectangle);
+				using (SolidBrush brush = new SolidBrush(Color.FromArgb(50, Color.White)))
+					g.FillRectangle(brush, selectionRectangle);
+				using (Pen pen = new Pen(Color.FromArgb(100, Color.White)))
+					g.DrawRectangle(pen, selectionRectangle);
 				Update();
 			}
 		}
@@ -844,16 +847,19 @@ namespace Calderix.GUI
 				}
 				else
 				{
-					for (int i = osd.Count - 1; i >= 0; i--)
+					lock (elements)
 					{
-						if (osd[i].Visible)
-							osd[i].MouseMove(e);
-					}
-					for (int i = elements.Count - 1; i >= 0; i--)
-					{
-						if (elements[i].Visible)
+						for (int i = osd.Count - 1; i >= 0; i--)
 						{
-							elements[i].MouseMove(e);
+							if (osd[i].Visible)
+								osd[i].MouseMove(e);
+						}
+						for (int i = elements.Count - 1; i >= 0; i--)
+						{
+							if (elements[i].Visible)
+							{
+								elements[i].MouseMove(e);
+							}
 						}
 					}
 					CheckUpdate();

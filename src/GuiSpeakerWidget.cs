@@ -412,10 +412,12 @@ namespace Calderix.GUI
                     tempFont = fontBold;
                 }
 
-                g.DrawString(this.text, tempFont, new Drawing.SolidBrush(colorFont), 5, 4);
+                using (Drawing.SolidBrush brush = new Drawing.SolidBrush(colorFont))
+                    g.DrawString(this.text, tempFont, brush, 5, 4);
 
                 colorFont = CalderixColors.TextWindow;
-                g.DrawString("Id: " + this.deviceAddr.ToString() + " / Ch: " + this.channel.ToString(), this.font, new Drawing.SolidBrush(colorFont), 5, 25);
+                using (Drawing.SolidBrush brush = new Drawing.SolidBrush(colorFont))
+                    g.DrawString("Id: " + this.deviceAddr.ToString() + " / Ch: " + this.channel.ToString(), this.font, brush, 5, 25);
 
                 string groupCombineText = "";
                 if (spkGroupList != null && spkGroupList.Count > 0)
@@ -427,12 +429,15 @@ namespace Calderix.GUI
                     groupCombineText += "C";
                 }
                 // "G" marks group membership and "C" marks a stack. Both can appear, as "GC".
-                g.DrawString(groupCombineText, this.font, new Drawing.SolidBrush(colorFont), 75, 25);
+                using (Drawing.SolidBrush brush = new Drawing.SolidBrush(colorFont))
+                    g.DrawString(groupCombineText, this.font, brush, 75, 25);
 
                 foreach (GuiElementBase element in elements)
                 {
                     element.Render(g, ia);
                 }
+                g.Dispose();
+                ia.Dispose();
             }
         }
 
@@ -479,6 +484,10 @@ namespace Calderix.GUI
             }
 
             g.DrawImage(graphics_buffer, dimensions, 0, 0, (float)dimensions.Width, (float)dimensions.Height, Drawing.GraphicsUnit.Pixel, ia);
+            if (transparent)
+            {
+                ia.Dispose();
+            }
         }
 
         public override int X

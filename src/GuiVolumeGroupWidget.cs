@@ -101,6 +101,8 @@ namespace Calderix.GUI
         private void menuDelete_Click(object sender, EventArgs e)
         {
             // Only the panel's own list is cleared here, while the child elements keep their data.
+            foreach (DataType data in ConnectedData)
+                data.Removed -= new EventHandler(data_Removed);
             ConnectedData.Clear();
             emitDelete();
         }
@@ -156,6 +158,7 @@ namespace Calderix.GUI
         {
             if (sender is DataType)
             {
+                ((DataType)sender).Removed -= new EventHandler(data_Removed);
                 ConnectedData.Remove((DataType)sender);
             }
         }
@@ -174,6 +177,8 @@ namespace Calderix.GUI
         /// </summary>
         public override void ResetConnectedData()
         {
+            foreach (DataType data in ConnectedData)
+                data.Removed -= new EventHandler(data_Removed);
             ConnectedData.Clear();
             fader.ResetConnectedData();
             edit.ResetConnectedData();

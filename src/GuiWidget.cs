@@ -739,9 +739,15 @@ namespace Calderix.GUI
           ia.SetColorMatrix(cm);
         }
         g.DrawImage(graphics_buffer, dimensions, 0, 0, dimensions.Width, dimensions.Height, GraphicsUnit.Pixel, ia);
+        if (transparent)
+          ia.Dispose();
       }
       else
+      {
+        if (graphics_buffer != null)
+          graphics_buffer.Dispose();
         graphics_buffer = null;
+      }
     }
 
     public bool Transparent
@@ -809,16 +815,19 @@ namespace Calderix.GUI
             if (marked)
             {
               // High-contrast mode fills a 20-pixel title bar behind the text.
-              g.FillRectangle(new SolidBrush(CalderixColors.WindowBorderActive), rn.X, rn.Y, rn.Width - 1, 20);
+              using (SolidBrush brush = new SolidBrush(CalderixColors.WindowBorderActive))
+                g.FillRectangle(brush, rn.X, rn.Y, rn.Width - 1, 20);
               c = CalderixColors.TextWindowTitleActive;
             }
             else
             {
-              g.FillRectangle(new SolidBrush(CalderixColors.WindowBorder), rn.X, rn.Y, rn.Width - 1, 20);
+              using (SolidBrush brush = new SolidBrush(CalderixColors.WindowBorder))
+                g.FillRectangle(brush, rn.X, rn.Y, rn.Width - 1, 20);
               c = CalderixColors.TextWindowTitle;
             }
           }
-          g.DrawString(text, f, new SolidBrush(c), 3, 3);
+          using (SolidBrush brush = new SolidBrush(c))
+            g.DrawString(text, f, brush, 3, 3);
           // Same lock as Remove so the list does not change during drawing.
           lock (elements)
           {
@@ -833,13 +842,16 @@ namespace Calderix.GUI
           
           if (marked)
           {
-            g.DrawRectangle(new Pen(CalderixColors.WindowBorderActive), rn.X, rn.Y, rn.Width - 1, rn.Height - 1);
+            using (Pen pen = new Pen(CalderixColors.WindowBorderActive))
+              g.DrawRectangle(pen, rn.X, rn.Y, rn.Width - 1, rn.Height - 1);
           }
           else if (CalderixColors.HighContrast)
           {
-            g.DrawRectangle(new Pen(CalderixColors.WindowBorder), rn.X, rn.Y, rn.Width - 1, rn.Height - 1);
+            using (Pen pen = new Pen(CalderixColors.WindowBorder))
+              g.DrawRectangle(pen, rn.X, rn.Y, rn.Width - 1, rn.Height - 1);
           }
         }
+        ia.Dispose();
         
         update = false;
       }

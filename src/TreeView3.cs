@@ -137,6 +137,7 @@ namespace Calderix.GUI
       }
       CheckBoxRenderer.DrawCheckBox(graphics, new Point(1, 1), checkBoxState);
       graphics.Save();
+      graphics.Dispose();
       return image;
     }
   }

@@ -30,6 +30,9 @@ public class ElementTests
         T.Down(w, 12, 32);
         T.Up(w, 90, 70);
         Assert.Equal(1, clicks);
+        // A border around an image without an opaque pixel still draws.
+        b.DrawBorder = true;
+        T.Render(w, 100, 80);
     }
 
     [Fact]
