@@ -452,9 +452,9 @@ namespace Calderix.GUI {
             float lastcurangle = currentAngle;
 
             if (scaleType == GuiAdjustScale.Log) {
-                // Divides by 4.3 where MouseMove uses 4.31, so a round trip can shift by about one
-                // degree. Values of 9 or less produce a NaN or negative log.
-                currentAngle = (float)Math.Round((double)(265 * (Math.Log10(value - 9) / 4.3)));
+                // Divides by the 4.31 that MouseMove multiplies by. Values of 9 or less produce a
+                // NaN or negative log.
+                currentAngle = (float)Math.Round((double)(265 * (Math.Log10(value - 9) / 4.31)));
             } else if (scaleType == GuiAdjustScale.Scaled) {
                 double zero = zero_point;
                 double zero_val = -12;
@@ -486,11 +486,14 @@ namespace Calderix.GUI {
                 }
 
             } else {
-                // Only the upper bound is clamped here, so values below MinValue give a negative
-                // angle. Equal MinValue and MaxValue divide by zero.
+                // The value is clamped to MinValue..MaxValue. Equal MinValue and MaxValue divide by
+                // zero.
                 float val = value;
                 if (val > max_value) {
                     val = max_value;
+                }
+                if (val < min_value) {
+                    val = min_value;
                 }
                 currentAngle = (float)Math.Round((double)((val - min_value) * 265 / (max_value - min_value)));
             }
@@ -542,6 +545,9 @@ namespace Calderix.GUI {
 
             // The overlay uses the original attributes and is drawn after Restore, so it is
             // neither rotated nor dimmed. The 3 px offset frames it around the knob.
+            if (ia != niceia) {
+                ia.Dispose();
+            }
             ia = niceia;
             g.DrawImage(overlay, new Rectangle(this.X - 3, this.Y - 3, overlay.Width, overlay.Height), 0, 0, overlay.Width, overlay.Height, GraphicsUnit.Pixel, ia);
         }

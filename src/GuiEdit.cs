@@ -431,10 +431,10 @@ namespace Calderix.GUI
                         if (this.editType == GuiElementBase.GuiEditType.Freq)
                         {
                             // Frequency uses a log scale for the drag angle, the inverse of the
-                            // mapping in MouseMove: 1000 Hz gives 265 * log10(991) / 4.3, about
-                            // 183 of 265. A value at or below 9 makes Log10 return NaN or negative
+                            // mapping in MouseMove: 1000 Hz gives 265 * log10(991) / 4.31, about
+                            // 184 of 265. A value at or below 9 makes Log10 return NaN or negative
                             // infinity.
-                            this.angle = (float)Math.Round((double)(265.0 * (Math.Log10((this.editFieldValue - 9.0)) / 4.3)));
+                            this.angle = (float)Math.Round((double)(265.0 * (Math.Log10((this.editFieldValue - 9.0)) / 4.31)));
                         }
                         else
                         {
@@ -543,8 +543,7 @@ namespace Calderix.GUI
                     {
                         // Inverse of the log mapping in MouseDown: angle 0 gives 10^0 + 9 = 10 Hz
                         // and angle 265 gives 10^4.31 + 9, about 20426 Hz, before the setter
-                        // clamps it to min..max. The exponent 4.31 differs from the 4.3 used in
-                        // MouseDown, so a drag does not start exactly on the current value.
+                        // clamps it to min..max.
                         this.editFieldValue = (float)Math.Pow(10.0, 4.31 * (this.currentAngle / 265f)) + 9f;
                     }
                     else
@@ -634,8 +633,12 @@ namespace Calderix.GUI
             {
                 switch (e.KeyCode)
                 {
+                    // Return sends only typed text; without it the field just closes.
                     case Keys.Return:
-                        this.makeValue();
+                        if (this.keyPressed)
+                        {
+                            this.makeValue();
+                        }
                         this.makeString();
                         this.Active = false;
                         this.updateActive();
@@ -1509,6 +1512,7 @@ namespace Calderix.GUI
         public override void Render(Graphics g, ImageAttributes ia)
         {
             base.Render(g, ia);
+            ImageAttributes given = ia;
             Color color = this.color;
             // When connected parameters differ for this type, the field draws in a warning colour
             // in high contrast mode. Otherwise the background is drawn at 30 percent alpha.
@@ -1534,11 +1538,17 @@ namespace Calderix.GUI
             }
             if (this.editType == GuiElementBase.GuiEditType.Unknown)
             {
-                g.DrawString("error", this.font, new SolidBrush(System.Drawing.Color.Red), (float)this.X, (float)this.Y);
+                using (SolidBrush brush = new SolidBrush(System.Drawing.Color.Red))
+                    g.DrawString("error", this.font, brush, (float)this.X, (float)this.Y);
             }
             else
             {
-                g.DrawString(this.text, this.font, new SolidBrush(color), (float)this.X, (float)this.Y);
+                using (SolidBrush brush = new SolidBrush(color))
+                    g.DrawString(this.text, this.font, brush, (float)this.X, (float)this.Y);
+            }
+            if (ia != given)
+            {
+                ia.Dispose();
             }
         }
     }

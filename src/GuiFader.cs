@@ -632,7 +632,7 @@ namespace Calderix.GUI
                 int offset_y = origin_y - range + Height / 2 - 1;
                 int offset_x = X - 5;
 
-                Pen pen = new Pen(new SolidBrush((System.Drawing.Color.FromArgb(100, CalderixColors.TextWindow))));
+                Pen pen = new Pen(System.Drawing.Color.FromArgb(100, CalderixColors.TextWindow));
                 for (int i = 0; i < 3; i++)
                 {
                     g.DrawLine(pen, offset_x - 1, offset_y, offset_x + 5, offset_y);
@@ -649,6 +649,7 @@ namespace Calderix.GUI
                         g.DrawLine(pen, offset_x + 19, offset_y, offset_x + 22, offset_y);
                     }
                 }
+                pen.Dispose();
 
 
             }
@@ -669,6 +670,7 @@ namespace Calderix.GUI
 
             if (DrawScale)
             {
+                SolidBrush brush = new SolidBrush(color);
                 String plus = " ";
                 if (System.Math.Round(max_value, 1) > 0)
                 {
@@ -676,23 +678,25 @@ namespace Calderix.GUI
                 }
 
                 g.DrawString(plus + System.Math.Round(max_value, 1).ToString("0.0", provider) + " dB",
-                    font, new SolidBrush(color),
+                    font, brush,
                     this.X + 20, this.origin_y - range + Height / 2 - 7);
 
                 // The 0 dB label is left out when the zero point is at either end, where it would
                 // overlap the min or max label.
                 if (fader_zero_point != 0 && fader_zero_point != range)
                 {
-                    g.DrawString("   0 dB", font, new SolidBrush(color),
+                    g.DrawString("   0 dB", font, brush,
                         this.X + 20, this.origin_y - fader_zero_point + Height / 2 - 7);
                 }
 
                 g.DrawString(System.Math.Round(min_value, 1).ToString("0.0", provider) + " dB",
-                        font, new SolidBrush(color),
+                        font, brush,
                         this.X + 20, this.origin_y + Height / 2 - 7);
+                brush.Dispose();
             }
 
             // ia is a by-value parameter, so this assignment does not reach the caller.
+            if (ia != old_) ia.Dispose();
             ia = old_;
         }
     }

@@ -99,9 +99,7 @@ namespace Calderix.GUI
 
             if (data is ChannelName)
             {
-                // Render looks up channelNames[1] and upward directly, so once any name is stored,
-                // every index it reads for the current outputs value has to be present or the
-                // lookup throws.
+                // Render draws the names of the channels that have one.
                 channelNames.Add(data.Channel, (ChannelName)data);
             }
         }
@@ -116,14 +114,26 @@ namespace Calderix.GUI
         }
 
         /// <summary>
-        /// Group lists are cleared together with the base data, so a group does not keep drawing
-        /// curves for data that is no longer connected.
+        /// Group lists and channel names are cleared together with the base data, so a group does
+        /// not keep drawing curves or names for data that is no longer connected.
         /// </summary>
         public override void ResetConnectedData()
         {
+            foreach (DataType d in ConnectedData)
+            {
+                d.NewData -= new EventHandler(data_NewData);
+            }
+            foreach (List<DataType> dataList in connectedDataList)
+            {
+                foreach (DataType dt in dataList)
+                {
+                    dt.NewData -= new EventHandler(data_NewData);
+                }
+            }
             base.ResetConnectedData();
 
             connectedDataList.Clear();
+            channelNames.Clear();
         }
 
         /// <summary>
@@ -395,103 +405,104 @@ namespace Calderix.GUI
             {
                 // Label rows are 13 px apart and coloured like their curve; for 6 and 8 outputs
                 // the later names move down to a second block starting at y = 146.
-                if ((outputs == 1) && (channelNames[1] != null))
+                if ((outputs == 1) && channelNames.ContainsKey(1))
                 {
                     g.DrawString(channelNames[1].Name, font, lineBrush[0], 66, 40);
                 }
                 else if (outputs == 2)
                 {
-                    if (channelNames[1] != null)
+                    if (channelNames.ContainsKey(1))
                     {
                         g.DrawString(channelNames[1].Name, font, lineBrush[0], 66, 40);
                     }
-                    if (channelNames[2] != null)
+                    if (channelNames.ContainsKey(2))
                     {
                         g.DrawString(channelNames[2].Name, font, lineBrush[1], 66, 53);
                     }
                 }
                 else if (outputs == 4)
                 {
-                    if (channelNames[1] != null)
+                    if (channelNames.ContainsKey(1))
                     {
                         g.DrawString(channelNames[1].Name, font, lineBrush[0], 66, 40);
                     }
-                    if (channelNames[2] != null)
+                    if (channelNames.ContainsKey(2))
                     {
                         g.DrawString(channelNames[2].Name, font, lineBrush[1], 66, 53);
                     }
-                    if (channelNames[3] != null)
+                    if (channelNames.ContainsKey(3))
                     {
                         g.DrawString(channelNames[3].Name, font, lineBrush[2], 66, 66);
                     }
-                    if (channelNames[4] != null)
+                    if (channelNames.ContainsKey(4))
                     {
                         g.DrawString(channelNames[4].Name, font, lineBrush[3], 66, 79);
                     }
                 }
                 else if (outputs == 6)
                 {
-                    if (channelNames[1] != null)
+                    if (channelNames.ContainsKey(1))
                     {
                         g.DrawString(channelNames[1].Name, font, lineBrush[0], 66, 40);
                     }
-                    if (channelNames[2] != null)
+                    if (channelNames.ContainsKey(2))
                     {
                         g.DrawString(channelNames[2].Name, font, lineBrush[1], 66, 53);
                     }
-                    if (channelNames[3] != null)
+                    if (channelNames.ContainsKey(3))
                     {
                         g.DrawString(channelNames[3].Name, font, lineBrush[2], 66, 66);
                     }
-                    if (channelNames[4] != null)
+                    if (channelNames.ContainsKey(4))
                     {
                         g.DrawString(channelNames[4].Name, font, lineBrush[3], 66, 146);
                     }
-                    if (channelNames[5] != null)
+                    if (channelNames.ContainsKey(5))
                     {
                         g.DrawString(channelNames[5].Name, font, lineBrush[4], 66, 159);
                     }
-                    if (channelNames[6] != null)
+                    if (channelNames.ContainsKey(6))
                     {
                         g.DrawString(channelNames[6].Name, font, lineBrush[5], 66, 172);
                     }
                 }
                 else if (outputs == 8)
                 {
-                    if (channelNames[1] != null)
+                    if (channelNames.ContainsKey(1))
                     {
                         g.DrawString(channelNames[1].Name, font, lineBrush[0], 66, 40);
                     }
-                    if (channelNames[2] != null)
+                    if (channelNames.ContainsKey(2))
                     {
                         g.DrawString(channelNames[2].Name, font, lineBrush[1], 66, 53);
                     }
-                    if (channelNames[3] != null)
+                    if (channelNames.ContainsKey(3))
                     {
                         g.DrawString(channelNames[3].Name, font, lineBrush[2], 66, 66);
                     }
-                    if (channelNames[4] != null)
+                    if (channelNames.ContainsKey(4))
                     {
                         g.DrawString(channelNames[4].Name, font, lineBrush[3], 66, 79);
                     }
-                    if (channelNames[5] != null)
+                    if (channelNames.ContainsKey(5))
                     {
                         g.DrawString(channelNames[5].Name, font, lineBrush[4], 66, 146);
                     }
-                    if (channelNames[6] != null)
+                    if (channelNames.ContainsKey(6))
                     {
                         g.DrawString(channelNames[6].Name, font, lineBrush[5], 66, 159);
                     }
-                    if (channelNames[7] != null)
+                    if (channelNames.ContainsKey(7))
                     {
                         g.DrawString(channelNames[7].Name, font, lineBrush[6], 66, 172);
                     }
-                    if (channelNames[8] != null)
+                    if (channelNames.ContainsKey(8))
                     {
                         g.DrawString(channelNames[8].Name, font, lineBrush[7], 66, 185);
                     }
                 }
             }
+            font.Dispose();
         }
 
         // only called on first render() cycle, calcuates path for grid (static element)
@@ -589,7 +600,6 @@ namespace Calderix.GUI
         //renders the new path on graphics buffer
         private void renderGraph()
         {
-            // Brushes, pens and the graphics object created here are not disposed in this method.
             SolidBrush gridBrush = new System.Drawing.SolidBrush(Color.FromArgb(60, 150, 150, 150));
 
             SolidBrush textBrush = new System.Drawing.SolidBrush(Color.FromArgb(200, 150, 150, 150));
@@ -612,7 +622,8 @@ namespace Calderix.GUI
             Rectangle r = new System.Drawing.Rectangle(0, 0, this.Width, this.Height);
 
 
-            graph_g.DrawPath(new Pen(gridBrush, 1), this.grid);
+            using (Pen pen = new Pen(gridBrush, 1))
+                graph_g.DrawPath(pen, this.grid);
 
             graph_g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
@@ -632,14 +643,16 @@ namespace Calderix.GUI
                         tempBrush = brush;
                     }
 
-                    graph_g.DrawPath(new Pen(tempBrush, 2), pathList[j]);
+                    using (Pen pen = new Pen(tempBrush, 2))
+                        graph_g.DrawPath(pen, pathList[j]);
                 }
             }
             else
             {
                 foreach (GraphicsPath g in this.pathList)
                 {
-                    graph_g.DrawPath(new Pen(lineBrush[j], 2), g);
+                    using (Pen pen = new Pen(lineBrush[j], 2))
+                        graph_g.DrawPath(pen, g);
                     // Index stops at 7, so more than eight curves all use the last colour.
                     if (j < 7)
                     {
@@ -649,12 +662,17 @@ namespace Calderix.GUI
             }
 
             // text: outtside of border
-            graph_g.DrawPath(new Pen(textBrush, 1), this.text);
+            using (Pen pen = new Pen(textBrush, 1))
+                graph_g.DrawPath(pen, this.text);
 
             graph_g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 
 
             graph_g.ResetTransform();
+            graph_g.Dispose();
+            imageAttrib.Dispose();
+            gridBrush.Dispose();
+            textBrush.Dispose();
 
         }
     }

@@ -81,6 +81,17 @@ namespace Calderix.GUI
 
         public override void ResetConnectedData()
         {
+            foreach (DataType d in ConnectedData)
+            {
+                d.NewData -= new EventHandler(data_NewData);
+            }
+            foreach (List<DataType> dataList in connectedDataList)
+            {
+                foreach (DataType dt in dataList)
+                {
+                    dt.NewData -= new EventHandler(data_NewData);
+                }
+            }
             base.ResetConnectedData();
 
             connectedDataList.Clear();
@@ -300,7 +311,8 @@ namespace Calderix.GUI
             graph_g.Clear(Color.FromArgb(0x00000000));
 
             Rectangle r = new System.Drawing.Rectangle(0, 0, this.Width, this.Height);
-            graph_g.DrawPath(new Pen(gridBrush, 1), this.grid);
+            using (Pen pen = new Pen(gridBrush, 1))
+                graph_g.DrawPath(pen, this.grid);
 
             graph_g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
@@ -316,14 +328,16 @@ namespace Calderix.GUI
                         tempBrush = this.brush;
                     }
 
-                    graph_g.DrawPath(new Pen(tempBrush, 2), pathList[j]);
+                    using (Pen pen = new Pen(tempBrush, 2))
+                        graph_g.DrawPath(pen, pathList[j]);
                 }
             }
             else
             {
                 foreach (GraphicsPath g in pathList)
                 {
-                    graph_g.DrawPath(new Pen(lineBrush[j], 2), g);
+                    using (Pen pen = new Pen(lineBrush[j], 2))
+                        graph_g.DrawPath(pen, g);
                     if (j < 7)
                     {
                         j++;
@@ -331,11 +345,20 @@ namespace Calderix.GUI
                 }
             }
 
-            graph_g.DrawPath(new Pen(textBrush, 1), this.text);
+            using (Pen pen = new Pen(textBrush, 1))
+                graph_g.DrawPath(pen, this.text);
 
             graph_g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 
             graph_g.ResetTransform();
+            graph_g.Dispose();
+            imageAttrib.Dispose();
+            gridBrush.Dispose();
+            textBrush.Dispose();
+            foreach (SolidBrush b in lineBrush)
+            {
+                b.Dispose();
+            }
         }
 
         // only called on first render() cycle, calcuates path for grid (static element)
@@ -361,7 +384,7 @@ namespace Calderix.GUI
 
             //y-lines
             float gainMin = -90;
-            float gainMax = 24;
+            float gainMax = 25;
             float stroke = 10;
 
             Y1 = X0;

@@ -61,7 +61,8 @@ namespace Calderix.GUI
             // restored afterwards for the drawing that follows.
             Drawing.Drawing2D.GraphicsState gs = g.Save();
             g.ResetTransform();
-            g.DrawString(this.text, this.font, new Drawing.SolidBrush(color), this.X, this.Y);
+            using (Drawing.SolidBrush brush = new Drawing.SolidBrush(color))
+                g.DrawString(this.text, this.font, brush, this.X, this.Y);
             g.Restore(gs);
         }
     }

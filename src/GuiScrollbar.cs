@@ -186,17 +186,17 @@ namespace Calderix.GUI
             base.Render(g, ia);
 
             Drawing.Image img;
+            Drawing.Color color = this.color;
 
-            // The pressed or released state overrides any color set through SetTextColor.
+            // A pressed thumb writes white; a released one uses the color set through SetTextColor.
             if (buttonDown)
             {
                 img = on;
-                this.color = Drawing.Color.White;
+                color = Drawing.Color.White;
             }
             else
             {
                 img = off;
-                this.color = Drawing.Color.Black;
             }
 
             g.Save();
@@ -219,7 +219,8 @@ namespace Calderix.GUI
 
             if (this.text != "")
             {
-                g.DrawString(this.text, this.font, new Drawing.SolidBrush(this.color), X + fontOffsetX, Y + fontOffsetY);
+                using (Drawing.SolidBrush brush = new Drawing.SolidBrush(color))
+                    g.DrawString(this.text, this.font, brush, X + fontOffsetX, Y + fontOffsetY);
             }
         }
     }

@@ -280,7 +280,8 @@ namespace Calderix.GUI
                 }
                 check += "...";
             }
-            g.DrawString(check, this.font, new System.Drawing.SolidBrush(color), this.X, this.Y);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(color))
+                g.DrawString(check, this.font, brush, this.X, this.Y);
         }
     }
 }

@@ -267,6 +267,14 @@ public class ElementTests
         // A Butterworth crossover is 6 dB down at its frequency, like the -6 dB filter was.
         Assert.True(near(b, 121, 75, red));
         Assert.False(near(b, 150, 50, red));
+
+        // Only channel 1 has a name; a reset drops it, so it can be joined again.
+        ChannelName name = new ChannelName(1, 1, false, ChannelType.Output);
+        name.Name = "Left";
+        graph.ConnectData(name);
+        T.Render(graph, 201, 101);
+        graph.ResetConnectedData();
+        graph.ConnectData(name);
     }
 
     [Fact]

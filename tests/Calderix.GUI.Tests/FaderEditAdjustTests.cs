@@ -168,6 +168,16 @@ public class FaderEditAdjustTests
         type(e, "-99");
         T.Key(e, Keys.Return);
         Assert.Equal(-80, v.Gain);
+
+        // Enter without typing only closes the field.
+        GuiWidget w2 = window();
+        Filter f = new Filter(1, 1, true);
+        f.Gain = 6.04;
+        GuiEdit fe = edit(w2, "Gain", -12, 12, f);
+        T.Click(w2, 12, 32);
+        T.Key(fe, Keys.Return);
+        Assert.Equal(6.04, f.Gain);
+        Assert.False(f.On);
     }
 
     [Fact]
