@@ -711,6 +711,7 @@ namespace Calderix.GUI
 
         private void willEdit()
         {
+            lock (ConnectedData)    //prevent changing while accessing
             foreach (DataType data in ConnectedData)
             {
                 if (data is Volume)
@@ -753,6 +754,7 @@ namespace Calderix.GUI
                             //Work as a link button
                             if (isLinkButton)
                             {
+                                lock (ConnectedData)    //prevent changing while accessing
                                 foreach (DataType data in ConnectedData)
                                 {
                                     if (data is Link)
