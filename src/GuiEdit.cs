@@ -14,10 +14,10 @@ namespace Calderix.GUI
     /// </summary>
     public class GuiEdit : GuiElementBase
     {
-        public GuiElementBase.GuiEditType editType;
+        public GuiEditType editType;
         private Font font;
         private string text;
-        private System.Drawing.Color color;
+        private Color color;
         public static int DefaultHeight = 15;
         public static int DefaultWidth = 30;
         private bool locked;
@@ -47,50 +47,50 @@ namespace Calderix.GUI
             switch (type)
             {
                 case "Gain":
-                    this.editType = GuiElementBase.GuiEditType.Gain;
+                    this.editType = GuiEditType.Gain;
                     return;
 
                 case "Q":
-                    this.editType = GuiElementBase.GuiEditType.Q;
+                    this.editType = GuiEditType.Q;
                     return;
 
                 case "Freq":
-                    this.editType = GuiElementBase.GuiEditType.Freq;
+                    this.editType = GuiEditType.Freq;
                     return;
                 case "PrecisionTime":
-                    this.editType = GuiElementBase.GuiEditType.PrecisionTime;
+                    this.editType = GuiEditType.PrecisionTime;
                     return;
 
                 case "Distance":
-                    this.editType = GuiElementBase.GuiEditType.Distance;
+                    this.editType = GuiEditType.Distance;
                     return;
 
                 case "Limit":
-                    this.editType = GuiElementBase.GuiEditType.Limit;
+                    this.editType = GuiEditType.Limit;
                     return;
 
                 case "Compress":
-                    this.editType = GuiElementBase.GuiEditType.Compress;
+                    this.editType = GuiEditType.Compress;
                     return;
 
                 case "Ratio":
-                    this.editType = GuiElementBase.GuiEditType.Ratio;
+                    this.editType = GuiEditType.Ratio;
                     return;
 
                 case "Attack":
-                    this.editType = GuiElementBase.GuiEditType.Attack;
+                    this.editType = GuiEditType.Attack;
                     return;
 
                 case "Release":
-                    this.editType = GuiElementBase.GuiEditType.Release;
+                    this.editType = GuiEditType.Release;
                     return;
 
                 case "Time":
-                    this.editType = GuiElementBase.GuiEditType.Time;
+                    this.editType = GuiEditType.Time;
                     return;
 
                 default:
-                    this.editType = GuiElementBase.GuiEditType.Unknown;
+                    this.editType = GuiEditType.Unknown;
                     break;
             }
         }
@@ -134,16 +134,16 @@ namespace Calderix.GUI
                         // A delay field shared by several devices is limited to the smallest
                         // MaxDelay among them. Example: 500 and 340 give 340. This only sets
                         // default_max, which changed() copies into max on the next data refresh.
-                        float num = (float)((SystemDelay)data).MaxDelay;
-                        foreach (DataType type in this.ConnectedData)
+                        float maxDelay = (float)((SystemDelay)data).MaxDelay;
+                        foreach (DataType item in this.ConnectedData)
                         {
-                            SystemDelay delay = type as SystemDelay;
-                            if ((delay != null) && (delay.MaxDelay < num))
+                            SystemDelay delay = item as SystemDelay;
+                            if ((delay != null) && (delay.MaxDelay < maxDelay))
                             {
-                                num = (float)delay.MaxDelay;
+                                maxDelay = (float)delay.MaxDelay;
                             }
                         }
-                        this.default_max = num;
+                        this.default_max = maxDelay;
                     }
                     this.ConnectedData.Add(data);
                 }
@@ -160,21 +160,21 @@ namespace Calderix.GUI
         {
             if (dataList != null)
             {
-                foreach (DataType type in dataList)
+                foreach (DataType data in dataList)
                 {
-                    this.ConnectedData.Add(type);
-                    type.NewData += new EventHandler(this.changed);
-                    type.Removed += new EventHandler(this.data_Removed);
+                    this.ConnectedData.Add(data);
+                    data.NewData += new EventHandler(this.changed);
+                    data.Removed += new EventHandler(this.data_Removed);
                 }
             }
         }
 
         private void data_Removed(object sender, EventArgs e)
         {
-            DataType type = sender as DataType;
-            if (type != null)
+            DataType data = sender as DataType;
+            if (data != null)
             {
-                this.ConnectedData.Remove(type);
+                this.ConnectedData.Remove(data);
             }
         }
 
@@ -207,13 +207,13 @@ namespace Calderix.GUI
                 // next delta in changeData starts from 0.
                 if (this.getRelativeActive())
                 {
-                    base.calculateRelativeRange();
-                    this.max = base.relativePositiveRange;
-                    this.min = base.relativeNegativeRange;
+                    this.calculateRelativeRange();
+                    this.max = this.relativePositiveRange;
+                    this.min = this.relativeNegativeRange;
                     this.editFieldValue = 0.0;
                     this.prev_internalValue = 0.0;
                     this.makeString();
-                    base.update = true;
+                    this.update = true;
                 }
                 else
                 {
@@ -224,31 +224,31 @@ namespace Calderix.GUI
                     this.min = this.default_min;
                     for (int i = 0; i < this.ConnectedData.Count; i++)
                     {
-                        DataType type = null;
+                        DataType data = null;
                         // The list can shrink while this runs, through data_Removed on another
                         // event, so an index that is now out of range is skipped instead of
                         // throwing.
                         try
                         {
-                            type = this.ConnectedData[i];
+                            data = this.ConnectedData[i];
                         }
                         catch
                         {
-                            type = null;
+                            data = null;
                         }
-                        if (type != null)
+                        if (data != null)
                         {
-                            if (type.EditOnlyIfChannelActive && base.isNoGroup)
+                            if (data.EditOnlyIfChannelActive && this.isNoGroup)
                             {
-                                if (this.status.ChannelVisible(type.Channel))
+                                if (this.status.ChannelVisible(data.Channel))
                                 {
-                                    this.changeFromData(type);
+                                    this.changeFromData(data);
                                     this.makeString();
                                 }
                             }
                             else
                             {
-                                this.changeFromData(type);
+                                this.changeFromData(data);
                                 this.makeString();
                             }
                         }
@@ -262,39 +262,39 @@ namespace Calderix.GUI
             List<DataType> list = new List<DataType>();
             int deviceAddr = 0;
             int channel = 0;
-            foreach (DataType type in this.ConnectedData)
+            foreach (DataType data in this.ConnectedData)
             {
                 // For grouped fields with displayedOnly, whenever the device or channel changes
                 // the list is cleared, so only the last run of entries sharing one device and
                 // channel is returned.
-                if (displayedOnly && base.isGroup)
+                if (displayedOnly && this.isGroup)
                 {
-                    if ((type.DeviceAddr != deviceAddr) || (type.Channel != channel))
+                    if ((data.DeviceAddr != deviceAddr) || (data.Channel != channel))
                     {
                         list.Clear();
                     }
-                    deviceAddr = type.DeviceAddr;
-                    channel = type.Channel;
+                    deviceAddr = data.DeviceAddr;
+                    channel = data.Channel;
                 }
                 // displayedOnly tests whether the channel is visible. Otherwise the channel's
                 // active status decides.
-                if ((type.EditOnlyIfChannelActive && base.isNoGroup) && displayedOnly)
+                if ((data.EditOnlyIfChannelActive && this.isNoGroup) && displayedOnly)
                 {
-                    if (this.status.ChannelVisible(type.Channel))
+                    if (this.status.ChannelVisible(data.Channel))
                     {
-                        list.Add(type);
+                        list.Add(data);
                     }
                 }
-                else if (type.EditOnlyIfChannelActive && base.isNoGroup)
+                else if (data.EditOnlyIfChannelActive && this.isNoGroup)
                 {
-                    if (this.status.GetChannelStatus(type.Channel))
+                    if (this.status.GetChannelStatus(data.Channel))
                     {
-                        list.Add(type);
+                        list.Add(data);
                     }
                 }
                 else
                 {
-                    list.Add(type);
+                    list.Add(data);
                 }
             }
             return list;
@@ -314,84 +314,84 @@ namespace Calderix.GUI
             }
             if (sender is Filter)
             {
-                if (this.editType == GuiElementBase.GuiEditType.Gain)
+                if (this.editType == GuiEditType.Gain)
                 {
                     this.editFieldValue = ((Filter)sender).Gain;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Q)
+                if (this.editType == GuiEditType.Q)
                 {
                     this.editFieldValue = ((Filter)sender).Q;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Freq)
+                if (this.editType == GuiEditType.Freq)
                 {
                     this.editFieldValue = ((Filter)sender).Freq;
                 }
             }
             if (sender is Generator)
             {
-                if (this.editType == GuiElementBase.GuiEditType.Gain)
+                if (this.editType == GuiEditType.Gain)
                 {
                     this.editFieldValue = ((Generator)sender).Gain;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Freq)
+                if (this.editType == GuiEditType.Freq)
                 {
                     this.editFieldValue = ((Generator)sender).Freq;
                 }
             }
-            if ((sender is Xover) && (this.editType == GuiElementBase.GuiEditType.Freq))
+            if ((sender is Xover) && (this.editType == GuiEditType.Freq))
             {
                 this.editFieldValue = ((Xover)sender).Frequency;
             }
             if (sender is SystemDelay)
             {
-                if (this.editType == GuiElementBase.GuiEditType.PrecisionTime)
+                if (this.editType == GuiEditType.PrecisionTime)
                 {
                     this.editFieldValue = ((SystemDelay)sender).Delay;
                 }
-                else if (this.editType == GuiElementBase.GuiEditType.Distance)
+                else if (this.editType == GuiEditType.Distance)
                 {
                     this.editFieldValue = ((SystemDelay)sender).Delay;
                 }
             }
             if (sender is Dynamic)
             {
-                if (this.editType == GuiElementBase.GuiEditType.Limit)
+                if (this.editType == GuiEditType.Limit)
                 {
                     this.editFieldValue = ((Dynamic)sender).Limit;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Compress)
+                if (this.editType == GuiEditType.Compress)
                 {
                     this.editFieldValue = ((Dynamic)sender).Compress;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Ratio)
+                if (this.editType == GuiEditType.Ratio)
                 {
                     this.editFieldValue = ((Dynamic)sender).Ratio;
                 }
             }
             if (sender is DynamicTime)
             {
-                if (this.editType == GuiElementBase.GuiEditType.Attack)
+                if (this.editType == GuiEditType.Attack)
                 {
                     this.editFieldValue = ((DynamicTime)sender).Attack;
                 }
-                if (this.editType == GuiElementBase.GuiEditType.Release)
+                if (this.editType == GuiEditType.Release)
                 {
                     this.editFieldValue = ((DynamicTime)sender).Release;
                 }
             }
-            if ((sender is DynamicGain) && (this.editType == GuiElementBase.GuiEditType.Gain))
+            if ((sender is DynamicGain) && (this.editType == GuiEditType.Gain))
             {
                 this.editFieldValue = ((DynamicGain)sender).Gain;
             }
-            if ((sender is Gate) && (this.editType == GuiElementBase.GuiEditType.Gain))
+            if ((sender is Gate) && (this.editType == GuiEditType.Gain))
             {
                 this.editFieldValue = ((Gate)sender).Threshold;
             }
-            if ((sender is GateTime) && (this.editType == GuiElementBase.GuiEditType.Time))
+            if ((sender is GateTime) && (this.editType == GuiEditType.Time))
             {
                 this.editFieldValue = ((GateTime)sender).Release;
             }
-            if ((sender is XperienceSubLevel) && (this.editType == GuiElementBase.GuiEditType.Gain))
+            if ((sender is XperienceSubLevel) && (this.editType == GuiEditType.Gain))
             {
                 this.editFieldValue = ((XperienceSubLevel)sender).SubLevel;
             }
@@ -409,12 +409,12 @@ namespace Calderix.GUI
             }
             this.Active = false;
             this.updateActive();
-            base.update = true;
+            this.update = true;
         }
 
         public void EnableRelative(Image relative_background)
         {
-            base.relative_enabled = true;
+            this.relative_enabled = true;
         }
 
         public override void MouseDown(GuiMouseEventArgs e)
@@ -422,28 +422,28 @@ namespace Calderix.GUI
             this.mouseMoveActive = false;
             if (e.NotCatched)
             {
-                RectangleF ef = RectangleTools.Zoom(base.dimensions, base.zoom, base.offset_x, base.offset_y, base.view_x, base.view_y);
-                if (ef.IntersectsWith(new Rectangle(e.Location, new Size())))
+                RectangleF rect = RectangleTools.Zoom(this.dimensions, this.zoom, this.offset_x, this.offset_y, this.view_x, this.view_y);
+                if (rect.IntersectsWith(new Rectangle(e.Location, new Size())))
                 {
                     e.Catched();
                     if (e.Button == MouseButtons.Left)
                     {
-                        if (this.editType == GuiElementBase.GuiEditType.Freq)
+                        if (this.editType == GuiEditType.Freq)
                         {
                             // Frequency uses a log scale for the drag angle, the inverse of the
                             // mapping in MouseMove: 1000 Hz gives 265 * log10(991) / 4.31, about
                             // 184 of 265. A value at or below 9 makes Log10 return NaN or negative
                             // infinity.
-                            this.angle = (float)Math.Round((double)(265.0 * (Math.Log10((this.editFieldValue - 9.0)) / 4.31)));
+                            this.angle = (float)Math.Round(maxAngle * (Math.Log10(this.editFieldValue - 9.0) / 4.31));
                         }
                         else
                         {
                             // Linear types map min..max onto 0..265, so the midpoint of the range
                             // starts the drag at about 132.
-                            this.angle = (float)Math.Round((double)(((265.0 * (this.editFieldValue - this.min)) / (this.max - this.min))));
+                            this.angle = (float)Math.Round((maxAngle * (this.editFieldValue - this.min)) / (this.max - this.min));
                         }
-                        this.delta_x = (int)(e.X / (base.zoom * 2.0f));
-                        this.delta_y = (int)(e.Y / (base.zoom * 2f));
+                        this.delta_x = (int)(e.X / (this.zoom * mouseMoveFact));
+                        this.delta_y = (int)(e.Y / (this.zoom * mouseMoveFact));
                         this.Active = true;
                         this.locked = true;
                         this.willEdit();
@@ -458,7 +458,7 @@ namespace Calderix.GUI
                         this.Active = false;
                         this.locked = false;
                         this.updateActive();
-                        base.update = true;
+                        this.update = true;
                         this.rightMouseClick(new Point(e.X, e.Y));
                     }
                 }
@@ -472,20 +472,20 @@ namespace Calderix.GUI
                         this.makeValue();
                         this.makeString();
                     }
-                    if (!base.ctrlPressed && this.Active)
+                    if (!this.ctrlPressed && this.Active)
                     {
                         this.Active = false;
                     }
                 }
                 this.updateActive();
             }
-            else if (!base.ctrlPressed)
+            else if (!this.ctrlPressed)
             {
                 this.locked = false;
                 if (this.Active)
                 {
-                    RectangleF ef2 = RectangleTools.Zoom(base.dimensions, base.zoom, base.offset_x, base.offset_y, base.view_x, base.view_y);
-                    if (!ef2.IntersectsWith(new Rectangle(e.Location, new Size())))
+                    RectangleF rect = RectangleTools.Zoom(this.dimensions, this.zoom, this.offset_x, this.offset_y, this.view_x, this.view_y);
+                    if (!rect.IntersectsWith(new Rectangle(e.Location, new Size())))
                     {
                         if (this.keyPressed)
                         {
@@ -494,7 +494,7 @@ namespace Calderix.GUI
                         }
                         this.Active = false;
                         this.updateActive();
-                        base.update = true;
+                        this.update = true;
                     }
                 }
             }
@@ -510,45 +510,45 @@ namespace Calderix.GUI
         {
             if (this.locked)
             {
-                int num;
-                int num2;
+                int x;
+                int y;
                 if (!this.mouseMoveActive)
                 {
-                    num = (int)(e.X / (base.zoom * 2f));
-                    num2 = (int)(e.Y / (base.zoom * 2f));
+                    x = (int)(e.X / (this.zoom * mouseMoveFact));
+                    y = (int)(e.Y / (this.zoom * mouseMoveFact));
                     // A drag only starts once the combined x plus y travel exceeds 5 scaled units,
                     // so a plain click never changes the value. The deltas are reset here so the
                     // value does not jump by the threshold distance.
-                    if (Math.Abs((int)((num + num2) - (this.delta_x + this.delta_y))) > 5)
+                    if (Math.Abs((x + y) - (this.delta_x + this.delta_y)) > 5)
                     {
                         this.mouseMoveActive = true;
-                        this.delta_x = (int)(e.X / (base.zoom * 2f));
-                        this.delta_y = (int)(e.Y / (base.zoom * 2f));
+                        this.delta_x = (int)(e.X / (this.zoom * mouseMoveFact));
+                        this.delta_y = (int)(e.Y / (this.zoom * mouseMoveFact));
                     }
                 }
                 else
                 {
                     // Right and up both raise the angle, one unit per (zoom * 2) pixels of travel,
                     // counted from the point where the drag passed its threshold.
-                    this.currentAngle = (this.angle + ((int)(e.X / (base.zoom * 2f)) - this.delta_x)) - ((int)(e.Y / (base.zoom * 2f)) - this.delta_y);
+                    this.currentAngle = (this.angle + ((int)(e.X / (this.zoom * mouseMoveFact)) - this.delta_x)) - ((int)(e.Y / (this.zoom * mouseMoveFact)) - this.delta_y);
                     if (this.currentAngle < 0f)
                     {
                         this.currentAngle = 0f;
                     }
-                    if (this.currentAngle > 265f)
+                    if (this.currentAngle > maxAngle)
                     {
-                        this.currentAngle = 265f;
+                        this.currentAngle = maxAngle;
                     }
-                    if (this.editType == GuiElementBase.GuiEditType.Freq)
+                    if (this.editType == GuiEditType.Freq)
                     {
                         // Inverse of the log mapping in MouseDown: angle 0 gives 10^0 + 9 = 10 Hz
                         // and angle 265 gives 10^4.31 + 9, about 20426 Hz, before the setter
                         // clamps it to min..max.
-                        this.editFieldValue = (float)Math.Pow(10.0, 4.31 * (this.currentAngle / 265f)) + 9f;
+                        this.editFieldValue = (float)Math.Pow(10.0, 4.31 * (this.currentAngle / maxAngle)) + 9f;
                     }
                     else
                     {
-                        this.editFieldValue = ((this.max - this.min) * (this.currentAngle / 265f)) + this.min;
+                        this.editFieldValue = ((this.max - this.min) * (this.currentAngle / maxAngle)) + this.min;
                     }
                     this.makeString();
                     this.changeData(true);
@@ -561,16 +561,16 @@ namespace Calderix.GUI
         /// </summary>
         private void willEdit()
         {
-            foreach (DataType type in this.ConnectedData)
+            foreach (DataType data in this.ConnectedData)
             {
-                if (type is Volume)
+                if (data is Volume)
                 {
-                    ((Volume)type).EmitWillEdit();
+                    ((Volume)data).EmitWillEdit();
                 }
             }
         }
 
-        protected virtual void rightMouseClick(System.Drawing.Point mouse)
+        protected virtual void rightMouseClick(Point mouse)
         {
         }
 
@@ -678,7 +678,7 @@ namespace Calderix.GUI
                     case Keys.K:
                         // A k is accepted only for frequency, after at least one typed key, once,
                         // and with fewer than 5 characters.
-                        if ((((this.Text.Length < 5) && (this.editType == GuiElementBase.GuiEditType.Freq)) && this.keyPressed) && !this.Text.Contains("k"))
+                        if ((((this.Text.Length < 5) && (this.editType == GuiEditType.Freq)) && this.keyPressed) && !this.Text.Contains("k"))
                         {
                             this.Text = this.Text + "k";
                         }
@@ -689,9 +689,7 @@ namespace Calderix.GUI
                         // always passes because firstKeyPress clears the shown value.
                         if ((this.Text.Length < 6) || !this.keyPressed)
                         {
-                            Keys keyCode = e.KeyCode;
-
-                            switch (keyCode)
+                            switch (e.KeyCode)
                             {
                                 case Keys.D0:
                                     this.firstKeyPress();
@@ -800,7 +798,7 @@ namespace Calderix.GUI
 
                                 // Signs are allowed only for types that can be negative.
                                 case Keys.Subtract:
-                                    if ((this.editType == GuiElementBase.GuiEditType.Gain) || (this.editType == GuiElementBase.GuiEditType.Limit) || (this.editType == GuiElementBase.GuiEditType.Compress))
+                                    if ((this.editType == GuiEditType.Gain) || (this.editType == GuiEditType.Limit) || (this.editType == GuiEditType.Compress))
                                     {
                                         this.firstKeyPress();
                                         this.Text = this.Text + "-";
@@ -808,7 +806,7 @@ namespace Calderix.GUI
                                     break;
 
                                 case Keys.Add:
-                                    if ((this.editType == GuiElementBase.GuiEditType.Gain) || (this.editType == GuiElementBase.GuiEditType.Limit) || (this.editType == GuiElementBase.GuiEditType.Compress))
+                                    if ((this.editType == GuiEditType.Gain) || (this.editType == GuiEditType.Limit) || (this.editType == GuiEditType.Compress))
                                     {
                                         this.firstKeyPress();
                                         this.Text = this.Text + "+";
@@ -833,7 +831,7 @@ namespace Calderix.GUI
                             switch (keyVal)
                             {
                                 case Keys.Oemplus:
-                                    if ((this.editType == GuiElementBase.GuiEditType.Gain) || (this.editType == GuiElementBase.GuiEditType.Limit) || (this.editType == GuiElementBase.GuiEditType.Compress))
+                                    if ((this.editType == GuiEditType.Gain) || (this.editType == GuiEditType.Limit) || (this.editType == GuiEditType.Compress))
                                     {
                                         this.firstKeyPress();
                                         this.Text = this.Text + "+";
@@ -845,7 +843,7 @@ namespace Calderix.GUI
                                     this.Text = this.Text + ".";
                                     break;
                                 case Keys.OemMinus:
-                                    if ((this.editType == GuiElementBase.GuiEditType.Gain) || (this.editType == GuiElementBase.GuiEditType.Limit) || (this.editType == GuiElementBase.GuiEditType.Compress))
+                                    if ((this.editType == GuiEditType.Gain) || (this.editType == GuiEditType.Limit) || (this.editType == GuiEditType.Compress))
                                     {
                                         this.firstKeyPress();
                                         this.Text = this.Text + "-";
@@ -878,13 +876,13 @@ namespace Calderix.GUI
 
         private void increment()
         {
-            if (this.editType == GuiElementBase.GuiEditType.Freq)
+            if (this.editType == GuiEditType.Freq)
             {
                 // Frequency steps are proportional plus 1 Hz: 1000 goes to 1021 and back to about
                 // 1000.0 through the decrement. The +1 keeps low values from barely moving.
                 this.editFieldValue = (this.editFieldValue * 1.02) + 1.0;
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Time)
+            else if (this.editType == GuiEditType.Time)
             {
                 this.editFieldValue += 1.0;
             }
@@ -900,11 +898,11 @@ namespace Calderix.GUI
 
         private void decrement()
         {
-            if (this.editType == GuiElementBase.GuiEditType.Freq)
+            if (this.editType == GuiEditType.Freq)
             {
                 this.editFieldValue = (this.editFieldValue / 1.02) - 1.0;
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Time)
+            else if (this.editType == GuiEditType.Time)
             {
                 this.editFieldValue -= 1.0;
             }
@@ -922,54 +920,54 @@ namespace Calderix.GUI
         /// </summary>
         private void makeValue()
         {
-            double num = 0.0;
+            double value = 0.0;
             switch (this.editType)
             {
-                case GuiElementBase.GuiEditType.Gain:
-                    num = this.gainToValue(this.Text);
+                case GuiEditType.Gain:
+                    value = this.gainToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Q:
-                    num = this.qToValue(this.Text);
+                case GuiEditType.Q:
+                    value = this.qToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Freq:
-                    num = this.freqToValue(this.Text);
+                case GuiEditType.Freq:
+                    value = this.freqToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.PrecisionTime:
-                    num = this.precisionTimeToValue(this.Text);
+                case GuiEditType.PrecisionTime:
+                    value = this.precisionTimeToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Distance:
-                    num = this.distanceToValue(this.Text);
+                case GuiEditType.Distance:
+                    value = this.distanceToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Limit:
-                    num = this.gainToValue(this.Text);
+                case GuiEditType.Limit:
+                    value = this.gainToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Compress:
-                    num = this.gainToValue(this.Text);
+                case GuiEditType.Compress:
+                    value = this.gainToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Ratio:
-                    num = this.ratioToValue(this.Text);
+                case GuiEditType.Ratio:
+                    value = this.ratioToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Attack:
-                    num = this.timeToValue(this.Text);
+                case GuiEditType.Attack:
+                    value = this.timeToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Release:
-                    num = this.timeToValue(this.Text);
+                case GuiEditType.Release:
+                    value = this.timeToValue(this.Text);
                     break;
 
-                case GuiElementBase.GuiEditType.Time:
-                    num = this.intTimeToValue(this.Text);
+                case GuiEditType.Time:
+                    value = this.intTimeToValue(this.Text);
                     break;
             }
-            this.editFieldValue = num;
+            this.editFieldValue = value;
             // A typed value is an absolute entry, so it is pushed without moving linked Volumes.
             this.changeData(true, true);
         }
@@ -998,17 +996,17 @@ namespace Calderix.GUI
 
         private void changeData(bool on, bool noLink)
         {
-            bool flag = this.getRelativeActive();
+            bool relative = this.getRelativeActive();
 
             // Delta since the last push. Relative mode applies only this offset to each Volume, so
             // prev_internalValue must be updated right after, or the next call would add the same
             // offset again.
-            double num = this.editFieldValue - this.prev_internalValue;
+            double delta = this.editFieldValue - this.prev_internalValue;
 
             this.prev_internalValue = this.editFieldValue;
             // The linked fader gets the new value under its own soft lock, so the change it
             // forwards back through its data does not write into this field again.
-            if (flag && (this.relativeFader != null))
+            if (relative && (this.relativeFader != null))
             {
                 this.relativeFader.BeginSoftLock();
                 this.relativeFader.SetValueFromRelative(this.editFieldValue);
@@ -1017,178 +1015,178 @@ namespace Calderix.GUI
             // below, from overwriting editFieldValue while this loop is still running. EndSoftLock
             // must run after the loop for updates to resume.
             this.BeginSoftLock();
-            foreach (DataType type in this.ConnectedData)
+            foreach (DataType data in this.ConnectedData)
             {
-                bool flag2 = false;
+                bool write = false;
                 // Channel-gated parameters are written only while their channel status is on.
                 // Grouped fields write to every connected parameter.
-                if (type.EditOnlyIfChannelActive && base.isNoGroup)
+                if (data.EditOnlyIfChannelActive && this.isNoGroup)
                 {
-                    if (this.status.GetChannelStatus(type.Channel))
+                    if (this.status.GetChannelStatus(data.Channel))
                     {
-                        flag2 = true;
+                        write = true;
                     }
                 }
                 else
                 {
-                    flag2 = true;
+                    write = true;
                 }
-                if (flag2)
+                if (write)
                 {
-                    if (type is Volume)
+                    if (data is Volume)
                     {
                         // noLink is set for typed entries and resets, so linked Volumes are not
                         // moved as well. Links are turned back on right after the write.
                         if (noLink)
                         {
-                            ((Volume)type).DisableLinks();
+                            ((Volume)data).DisableLinks();
                         }
                         // In relative mode each Volume keeps its own offset and moves by the same
                         // delta. Otherwise all of them are set to the same absolute gain.
-                        if (flag)
+                        if (relative)
                         {
-                            ((Volume)type).Gain += num;
+                            ((Volume)data).Gain += delta;
                         }
                         else
                         {
-                            ((Volume)type).Gain = this.editFieldValue;
+                            ((Volume)data).Gain = this.editFieldValue;
                         }
                         if (noLink)
                         {
-                            ((Volume)type).EnableLinks();
+                            ((Volume)data).EnableLinks();
                         }
                     }
-                    if (type is Routing)
+                    if (data is Routing)
                     {
-                        ((Routing)type).Gain = this.editFieldValue;
+                        ((Routing)data).Gain = this.editFieldValue;
                     }
-                    if (type is Filter)
+                    if (data is Filter)
                     {
-                        if (this.editType == GuiElementBase.GuiEditType.Gain)
+                        if (this.editType == GuiEditType.Gain)
                         {
-                            ((Filter)type).Gain = this.editFieldValue;
+                            ((Filter)data).Gain = this.editFieldValue;
                         }
-                        if (this.editType == GuiElementBase.GuiEditType.Freq)
+                        if (this.editType == GuiEditType.Freq)
                         {
-                            ((Filter)type).Freq = (int)Math.Round(this.editFieldValue);
+                            ((Filter)data).Freq = (int)Math.Round(this.editFieldValue);
                         }
-                        if (this.editType == GuiElementBase.GuiEditType.Q)
+                        if (this.editType == GuiEditType.Q)
                         {
-                            ((Filter)type).Q = this.editFieldValue;
+                            ((Filter)data).Q = this.editFieldValue;
                         }
                         // on is true for interactive edits, so editing a value also switches the
                         // block on. ResetToDefault passes false and leaves the state as it was.
                         if (on)
                         {
-                            ((Filter)type).On = true;
+                            ((Filter)data).On = true;
                         }
                     }
-                    if (type is Generator)
+                    if (data is Generator)
                     {
-                        if (this.editType == GuiElementBase.GuiEditType.Gain)
+                        if (this.editType == GuiEditType.Gain)
                         {
-                            ((Generator)type).Gain = this.editFieldValue;
+                            ((Generator)data).Gain = this.editFieldValue;
                         }
-                        if (this.editType == GuiElementBase.GuiEditType.Freq)
+                        if (this.editType == GuiEditType.Freq)
                         {
-                            ((Generator)type).Freq = (int)Math.Round(this.editFieldValue);
+                            ((Generator)data).Freq = (int)Math.Round(this.editFieldValue);
                         }
                     }
-                    if ((type is Xover) && (this.editType == GuiElementBase.GuiEditType.Freq))
+                    if ((data is Xover) && (this.editType == GuiEditType.Freq))
                     {
-                        ((Xover)type).Frequency = (int)Math.Round(this.editFieldValue);
+                        ((Xover)data).Frequency = (int)Math.Round(this.editFieldValue);
                         if (on)
                         {
-                            ((Xover)type).On = true;
+                            ((Xover)data).On = true;
                         }
                     }
-                    if (type is SystemDelay)
+                    if (data is SystemDelay)
                     {
-                        ((SystemDelay)type).Delay = this.editFieldValue;
+                        ((SystemDelay)data).Delay = this.editFieldValue;
                         if (on)
                         {
-                            ((SystemDelay)type).On = true;
+                            ((SystemDelay)data).On = true;
                         }
                     }
-                    if (type is Dynamic)
+                    if (data is Dynamic)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Limit:
-                                ((Dynamic)type).Limit = this.editFieldValue;
+                            case GuiEditType.Limit:
+                                ((Dynamic)data).Limit = this.editFieldValue;
                                 break;
 
-                            case GuiElementBase.GuiEditType.Compress:
-                                ((Dynamic)type).Compress = this.editFieldValue;
+                            case GuiEditType.Compress:
+                                ((Dynamic)data).Compress = this.editFieldValue;
                                 break;
 
-                            case GuiElementBase.GuiEditType.Ratio:
-                                ((Dynamic)type).Ratio = this.editFieldValue;
+                            case GuiEditType.Ratio:
+                                ((Dynamic)data).Ratio = this.editFieldValue;
                                 break;
                         }
                         if (on)
                         {
-                            ((Dynamic)type).On = true;
+                            ((Dynamic)data).On = true;
                         }
                     }
-                    if (type is DynamicTime)
+                    if (data is DynamicTime)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Attack:
-                                ((DynamicTime)type).Attack = this.editFieldValue;
+                            case GuiEditType.Attack:
+                                ((DynamicTime)data).Attack = this.editFieldValue;
                                 break;
 
-                            case GuiElementBase.GuiEditType.Release:
-                                ((DynamicTime)type).Release = this.editFieldValue;
+                            case GuiEditType.Release:
+                                ((DynamicTime)data).Release = this.editFieldValue;
                                 break;
                         }
                     }
-                    if (type is DynamicGain)
+                    if (data is DynamicGain)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Gain:
-                                ((DynamicGain)type).Gain = this.editFieldValue;
+                            case GuiEditType.Gain:
+                                ((DynamicGain)data).Gain = this.editFieldValue;
                                 break;
                         }
                     }
-                    if (type is Gate)
+                    if (data is Gate)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Gain:
-                                ((Gate)type).Threshold = this.editFieldValue;
+                            case GuiEditType.Gain:
+                                ((Gate)data).Threshold = this.editFieldValue;
                                 if (on)
                                 {
-                                    ((Gate)type).On = true;
+                                    ((Gate)data).On = true;
                                 }
                                 break;
                         }
                     }
-                    if (type is GateTime)
+                    if (data is GateTime)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Time:
-                                ((GateTime)type).Release = (int)this.editFieldValue;
+                            case GuiEditType.Time:
+                                ((GateTime)data).Release = (int)this.editFieldValue;
                                 break;
                         }
                     }
 
-                    if (type is XperienceSubLevel)
+                    if (data is XperienceSubLevel)
                     {
                         switch (this.editType)
                         {
-                            case GuiElementBase.GuiEditType.Gain:
-                                ((XperienceSubLevel)type).SubLevel = this.editFieldValue;
+                            case GuiEditType.Gain:
+                                ((XperienceSubLevel)data).SubLevel = this.editFieldValue;
                                 break;
                         }
                     }
                 }
             }
             this.EndSoftLock();
-            if (flag && (this.relativeFader != null))
+            if (relative && (this.relativeFader != null))
             {
                 this.relativeFader.EndSoftLock();
             }
@@ -1196,35 +1194,35 @@ namespace Calderix.GUI
 
         private void makeString()
         {
-            if (((this.editType == GuiElementBase.GuiEditType.Gain) || (this.editType == GuiElementBase.GuiEditType.Limit)) || (this.editType == GuiElementBase.GuiEditType.Compress))
+            if (((this.editType == GuiEditType.Gain) || (this.editType == GuiEditType.Limit)) || (this.editType == GuiEditType.Compress))
             {
                 this.Text = this.valueToGain(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Q)
+            else if (this.editType == GuiEditType.Q)
             {
                 this.Text = this.valueToQ(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Ratio)
+            else if (this.editType == GuiEditType.Ratio)
             {
                 this.Text = this.valueToRatio(this.editFieldValue);
             }
-            else if ((this.editType == GuiElementBase.GuiEditType.Attack) || (this.editType == GuiElementBase.GuiEditType.Release))
+            else if ((this.editType == GuiEditType.Attack) || (this.editType == GuiEditType.Release))
             {
                 this.Text = this.valueToTime(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Time)
+            else if (this.editType == GuiEditType.Time)
             {
                 this.Text = this.valueToIntTime(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Freq)
+            else if (this.editType == GuiEditType.Freq)
             {
                 this.Text = this.valueToFreq(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.PrecisionTime)
+            else if (this.editType == GuiEditType.PrecisionTime)
             {
                 this.Text = this.valueToPrecisionTime(this.editFieldValue);
             }
-            else if (this.editType == GuiElementBase.GuiEditType.Distance)
+            else if (this.editType == GuiEditType.Distance)
             {
                 this.Text = this.valueToDistanceFromPrecisionTime(this.editFieldValue);
             }
@@ -1240,7 +1238,7 @@ namespace Calderix.GUI
 
         private double freqToValue(string freq)
         {
-            double num;
+            double value;
             try
             {
                 freq = freq.Trim();
@@ -1249,26 +1247,26 @@ namespace Calderix.GUI
                 if (freq.EndsWith("k"))
                 {
                     freq = freq.Substring(0, freq.Length - 1);
-                    num = Convert.ToDouble(freq, this.provider);
-                    num *= 1000.0;
-                    return num;
+                    value = Convert.ToDouble(freq, this.provider);
+                    value *= 1000.0;
+                    return value;
                 }
                 // A k inside the number is read as the decimal point: "2k5" becomes "2.5" and
                 // gives 2500.
                 if (freq.Contains("k"))
                 {
                     freq = freq.Replace('k', '.');
-                    num = Convert.ToDouble(freq, this.provider);
-                    num *= 1000.0;
-                    return num;
+                    value = Convert.ToDouble(freq, this.provider);
+                    value *= 1000.0;
+                    return value;
                 }
-                num = Convert.ToDouble(freq, this.provider);
+                value = Convert.ToDouble(freq, this.provider);
             }
             catch
             {
-                num = 0.0;
+                value = 0.0;
             }
-            return num;
+            return value;
         }
 
         private double gainToValue(string gain)
@@ -1333,40 +1331,40 @@ namespace Calderix.GUI
 
         private double intTimeToValue(string time)
         {
-            double num;
+            double value;
             try
             {
-                num = Convert.ToDouble(time, this.provider);
-                num = Math.Round(num);
+                value = Convert.ToDouble(time, this.provider);
+                value = Math.Round(value);
             }
             catch
             {
-                num = 0.0;
+                value = 0.0;
             }
-            return num;
+            return value;
         }
 
         private double distanceToValue(string distance)
         {
-            double num;
+            double value;
             try
             {
-                num = Convert.ToDouble(distance, this.provider);
+                value = Convert.ToDouble(distance, this.provider);
                 // Distance in metres is converted to delay in ms at 343.42 m/s: 10 m gives 10 /
                 // 343.42 * 1000, about 29.12 ms. The field stores delay, so Distance and
                 // PrecisionTime share one parameter.
-                num = ((num / 343.42001342773438) * 1000.0);
+                value = ((value / c) * 1000.0);
             }
             catch
             {
-                num = 0.0;
+                value = 0.0;
             }
-            return num;
+            return value;
         }
 
         private string valueToFreq(double freq)
         {
-            string str = "";
+            string unit = "";
             string format = "0";
             // Rounded first so the unit cut-offs apply to whole hertz: 999.6 becomes 1000 and
             // shows "1.00k". 12345 shows "12.3k" and 440 shows "440".
@@ -1382,9 +1380,9 @@ namespace Calderix.GUI
             if (freq >= 1000.0)
             {
                 freq /= 1000;
-                str = "k";
+                unit = "k";
             }
-            return (freq.ToString(format, this.provider) + str);
+            return (freq.ToString(format, this.provider) + unit);
         }
 
         private string valueToQ(double q)
@@ -1411,7 +1409,7 @@ namespace Calderix.GUI
         {
             // Two decimals up to 99.99 ms, one above, so the shown text stays short: 12.345 gives
             // "12.35" and 123.45 gives "123.5" (or "123.4" under banker's rounding of the double).
-            if (time > 99.989999999999995)
+            if (time > 99.99)
             {
                 return time.ToString("0.0", this.provider);
             }
@@ -1421,7 +1419,7 @@ namespace Calderix.GUI
         private string valueToDistanceFromPrecisionTime(double time)
         {
             // Inverse of distanceToValue: 29.12 ms gives about 10.00 m.
-            time = ((time / 1000.0) * 343.42001342773438);
+            time = ((time / 1000.0) * c);
             return time.ToString("0.00", this.provider);
         }
 
@@ -1449,12 +1447,12 @@ namespace Calderix.GUI
                 if (value != this.text)
                 {
                     this.text = value;
-                    base.update = true;
+                    this.update = true;
                 }
             }
         }
 
-        public System.Drawing.Color TextColor
+        public Color TextColor
         {
             get
             {
@@ -1465,7 +1463,7 @@ namespace Calderix.GUI
                 if (this.color != value)
                 {
                     this.color = value;
-                    base.update = true;
+                    this.update = true;
                 }
             }
         }
@@ -1478,7 +1476,7 @@ namespace Calderix.GUI
         {
             this.editFieldValue = this.defaultValue;
             this.makeString();
-            base.update = true;
+            this.update = true;
             this.changeData(false, true);
         }
 
@@ -1496,8 +1494,8 @@ namespace Calderix.GUI
             this.text = "";
             this.color = CalderixColors.TextEdit;
             this.font = new Font("Microsoft Sans Serif", 11f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
-            base.dimensions.Width = DefaultWidth;
-            base.dimensions.Height = DefaultHeight;
+            this.dimensions.Width = DefaultWidth;
+            this.dimensions.Height = DefaultHeight;
             // A fixed "." decimal separator makes parsing and formatting ignore the system locale.
             this.provider.NumberDecimalSeparator = ".";
         }
@@ -1534,17 +1532,17 @@ namespace Calderix.GUI
             {
                 Rectangle destRect = new Rectangle(this.X - 2, this.Y - 3, this.bg.Width, this.bg.Height);
                 g.DrawImage(this.bg, destRect, 0, 0, this.bg.Width, this.bg.Height, GraphicsUnit.Pixel, ia);
-                base.drawBorder(g, this.bg, destRect);
+                this.drawBorder(g, this.bg, destRect);
             }
-            if (this.editType == GuiElementBase.GuiEditType.Unknown)
+            if (this.editType == GuiEditType.Unknown)
             {
-                using (SolidBrush brush = new SolidBrush(System.Drawing.Color.Red))
-                    g.DrawString("error", this.font, brush, (float)this.X, (float)this.Y);
+                using (SolidBrush brush = new SolidBrush(Color.Red))
+                    g.DrawString("error", this.font, brush, this.X, this.Y);
             }
             else
             {
                 using (SolidBrush brush = new SolidBrush(color))
-                    g.DrawString(this.text, this.font, brush, (float)this.X, (float)this.Y);
+                    g.DrawString(this.text, this.font, brush, this.X, this.Y);
             }
             if (ia != given)
             {
