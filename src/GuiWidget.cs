@@ -139,28 +139,28 @@ namespace Calderix.GUI
         this.menu = new ContextMenu();
       else
         menu.MenuItems.Add("-");
-      string title1 = "Rename channels";
-      string str1 = "Rename output channel {0}";
-      string str2 = "Rename input channel {0}";
+      string title = "Rename channels";
+      string outputText = "Rename output channel {0}";
+      string inputText = "Rename input channel {0}";
       // Only the title and output text come from the dictionary; the input text always stays in
       // English.
       if (this.dict != null)
       {
-        title1 = this.dict.Get(162);
-        str1 = this.dict.Get( 163);
+        title = this.dict.Get(162);
+        outputText = this.dict.Get(163);
       }
-      MenuItem menuItem1 = new MenuItem(title1);
-      this.menu.MenuItems.Add(menuItem1);
+      MenuItem renameMenu = new MenuItem(title);
+      this.menu.MenuItems.Add(renameMenu);
       foreach (ChannelName channelName in channelNameList)
       {
-        MenuItem menuItem2; 
+        MenuItem menuItem;
         if(channelName.ChannelType == ChannelType.Input)
-          menuItem2 = new MenuItem(string.Format(str2, (object) channelName.Channel));
+          menuItem = new MenuItem(string.Format(inputText, channelName.Channel));
         else
-          menuItem2 = new MenuItem(string.Format(str1, (object) channelName.Channel));
-        menuItem2.Tag = (object) channelName;
-        menuItem2.Click += new EventHandler(this.renameChannelClick);
-        menuItem1.MenuItems.Add(menuItem2);
+          menuItem = new MenuItem(string.Format(outputText, channelName.Channel));
+        menuItem.Tag = channelName;
+        menuItem.Click += new EventHandler(this.renameChannelClick);
+        renameMenu.MenuItems.Add(menuItem);
       }
     }
 
@@ -171,13 +171,13 @@ namespace Calderix.GUI
       else
         this.menu.MenuItems.Add("-");
       
-      MenuItem menuItem1;
+      MenuItem menuItem;
       if (this.dict != null)
-        menuItem1 = new MenuItem(this.dict.Get(166));
+        menuItem = new MenuItem(this.dict.Get(166));
       else
-        menuItem1 = new MenuItem("Rename device");
-      menuItem1.Click += new EventHandler(this.renameClick);
-      this.menu.MenuItems.Add(menuItem1);
+        menuItem = new MenuItem("Rename device");
+      menuItem.Click += new EventHandler(this.renameClick);
+      this.menu.MenuItems.Add(menuItem);
     }
 
     /// <summary>
@@ -187,37 +187,37 @@ namespace Calderix.GUI
     {
       if (this.menu == null)
         this.menu = new ContextMenu();
-      MenuItem menuItem1 = new MenuItem("-");
-      this.menu.MenuItems.Add(menuItem1);
+      MenuItem menuItem = new MenuItem("-");
+      this.menu.MenuItems.Add(menuItem);
 
       if (this.dict != null)
-        menuItem1 = new MenuItem(this.dict.Get(164));
+        menuItem = new MenuItem(this.dict.Get(164));
       else
-        menuItem1 = new MenuItem("Reset window positions");
-      menuItem1.Click += new EventHandler(this.resetWindowPositons);
-      this.menu.MenuItems.Add(menuItem1);
+        menuItem = new MenuItem("Reset window positions");
+      menuItem.Click += new EventHandler(this.resetWindowPositions);
+      this.menu.MenuItems.Add(menuItem);
     }
 
     public event EventHandler ResetWindowPositions;
 
-    private void resetWindowPositons(object sender, EventArgs e)
+    private void resetWindowPositions(object sender, EventArgs e)
     {
       if (this.ResetWindowPositions == null)
         return;
-      this.ResetWindowPositions((object) this, new EventArgs());
+      this.ResetWindowPositions(this, new EventArgs());
     }
 
     public void AddSync()
     {
       if (this.menu == null)
         this.menu = new ContextMenu();
-      MenuItem menuItem1;
+      MenuItem menuItem;
       if (this.dict != null)
-        menuItem1 = new MenuItem(this.dict.Get(165));
+        menuItem = new MenuItem(this.dict.Get(165));
       else
-        menuItem1 = new MenuItem("Sync");
-      menuItem1.Click += new EventHandler(this.syncClick);
-      this.menu.MenuItems.Add(menuItem1);
+        menuItem = new MenuItem("Sync");
+      menuItem.Click += new EventHandler(this.syncClick);
+      this.menu.MenuItems.Add(menuItem);
 
     }
     /// <summary>
@@ -240,24 +240,24 @@ namespace Calderix.GUI
         this.menu = new ContextMenu();
       else
         this.menu.MenuItems.Add(new MenuItem("-"));
-      string title1 = "Copy";
-      string title2 = "Paste";
-      string title3 = "Reset";
+      string copyTitle = "Copy";
+      string pasteTitle = "Paste";
+      string resetTitle = "Reset";
       if (this.dict != null)
       {
-        title1 = this.dict.Get(159);
-        title2 = this.dict.Get(160);
-        title3 = this.dict.Get(161);
+        copyTitle = this.dict.Get(159);
+        pasteTitle = this.dict.Get(160);
+        resetTitle = this.dict.Get(161);
       }
-      MenuItem menuItem = new MenuItem(title1);
+      MenuItem menuItem = new MenuItem(copyTitle);
       menuItem.Click += new EventHandler(this.copyClick);
       this.menu.MenuItems.Add(menuItem);
-      menuItem = new MenuItem(title2);
+      menuItem = new MenuItem(pasteTitle);
       menuItem.Click += new EventHandler(this.pasteClick);
       this.menu.MenuItems.Add(menuItem);
       menuItem = new MenuItem("-");
       this.menu.MenuItems.Add(menuItem);
-      menuItem = new MenuItem(title3);
+      menuItem = new MenuItem(resetTitle);
       menuItem.Click += new EventHandler(this.resetClick);
       this.menu.MenuItems.Add(menuItem);
     }
@@ -265,17 +265,17 @@ namespace Calderix.GUI
     public event DataCopyHandler CopyPaste;
     private void pasteClick(object sender, EventArgs e)
     {
-      if (this.CopyPaste == null || this.CopyPaste == null)
+      if (this.CopyPaste == null)
         return;
       // Paste sends all active data, copy only displayed data (the false and true arguments).
-      this.CopyPaste((object) this, new DataCopyEventArgs(DataCopyType.Paste, this.name, this.generateCopyPasteList(false)));
+      this.CopyPaste(this, new DataCopyEventArgs(DataCopyType.Paste, this.name, this.generateCopyPasteList(false)));
     }
 
     private void copyClick(object sender, EventArgs e)
     {
-      if (this.CopyPaste == null || this.CopyPaste == null)
+      if (this.CopyPaste == null)
         return;
-      this.CopyPaste((object) this, new DataCopyEventArgs(DataCopyType.Copy, this.name, this.generateCopyPasteList(true)));
+      this.CopyPaste(this, new DataCopyEventArgs(DataCopyType.Copy, this.name, this.generateCopyPasteList(true)));
     }
 
     /// <summary>
@@ -317,20 +317,19 @@ namespace Calderix.GUI
 
     private void renameChannelClick(object sender, EventArgs e)
     {
-      ChannelName tag = ((MenuItem) sender).Tag as ChannelName;
-      if (tag == null)
+      ChannelName channelName = ((MenuItem) sender).Tag as ChannelName;
+      if (channelName == null)
         return;
-      EditName editName = new EditName(tag.Name, this.dict);
+      EditName editName = new EditName(channelName.Name, this.dict);
       if (editName.ShowDialog() != DialogResult.OK)
         return;
-      tag.Name = editName.NewName;
+      channelName.Name = editName.NewName;
     }
     
     private void da_NewData(object sender, EventArgs e)
     {
-      // The cast shows that DeviceAlias is a DataType; the title gets its address, for example
-      // "Amp ID:5".
-      this.Text = ((DeviceAlias) sender).Name + " ID:" + ((DataType) (DeviceAlias) sender).DeviceAddr.ToString();
+      // The title gets the device address, for example "Amp ID:5".
+      this.Text = ((DeviceAlias) sender).Name + " ID:" + ((DeviceAlias) sender).DeviceAddr.ToString();
       this.update = true;
     }
     
@@ -427,7 +426,7 @@ namespace Calderix.GUI
     {
       if (this.Select == null)
         return;
-      this.Select((object) this, new EventArgs());
+      this.Select(this, new EventArgs());
     }
 
     /// <summary>
@@ -458,7 +457,7 @@ namespace Calderix.GUI
     {
       if (this.Delete == null)
         return;
-      this.Delete((object) this, new EventArgs());
+      this.Delete(this, new EventArgs());
     }
 
     public void Remove(GuiElementBase element)
@@ -550,16 +549,10 @@ namespace Calderix.GUI
     public event EventHandler Close;
 
     /// <summary>
-    /// Hit test uses zoomed screen coordinates; d and d2 are not used later.
+    /// Hit test uses zoomed screen coordinates.
     /// </summary>
     public override void MouseDown(GuiMouseEventArgs e)
     {
-      Rectangle d = dimensions;
-      Rectangle d2 = dimensions;
-      d.Height = 18;
-      d2.Height = 18;
-      d2.X = d2.X + d2.Width - 24;
-      d2.Width = 24;
       RectangleF dz = RectangleTools.Zoom(dimensions, zoom, offset_x, offset_y, view_x, view_y);
       if (e.NotCatched)
       {
@@ -621,7 +614,7 @@ namespace Calderix.GUI
     {
       if (this.Moved == null)
         return;
-      this.Moved((object) this, new GuiWidgetMovedEventArgs(delta_x, delta_y));
+      this.Moved(this, new GuiWidgetMovedEventArgs(delta_x, delta_y));
     }
 
     /// <summary>
@@ -634,8 +627,8 @@ namespace Calderix.GUI
         element.MouseMove(e);
       if (locked)
       {
-        int x = (int)((float)e.X / zoom) - delta_x;
-        int y = (int)((float)e.Y / zoom) - delta_y;
+        int x = (int)(e.X / zoom) - delta_x;
+        int y = (int)(e.Y / zoom) - delta_y;
 
         int snap = 10;
         int new_X = X;
@@ -803,7 +796,7 @@ namespace Calderix.GUI
         {
           g.Clear(Color.FromArgb(0));
           Rectangle rn = new Rectangle(0, 0, Width, Height);
-          g.DrawImage(bg, rn, 0, 0, (int)(dimensions.Width), (int)(dimensions.Height), GraphicsUnit.Pixel, ia);
+          g.DrawImage(bg, rn, 0, 0, dimensions.Width, dimensions.Height, GraphicsUnit.Pixel, ia);
           
           Color c = CalderixColors.TextWindowTitle;
           Font f = font;
