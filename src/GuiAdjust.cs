@@ -300,17 +300,17 @@ namespace Calderix.GUI {
                 // the angle at press time. For example, 10 px right and 5 px up adds 15 degrees.
                 currentAngle = angle + ((int)(e.X / zoom) - delta_x) - ((int)(e.Y / zoom) - delta_y);
 
-                if (currentAngle < 0) {
-                    currentAngle = 0;
+                if (currentAngle < minAngle) {
+                    currentAngle = minAngle;
                 }
-                if (currentAngle > 265) {
-                    currentAngle = 265;
+                if (currentAngle > maxAngle) {
+                    currentAngle = maxAngle;
                 }
 
                 // Log scale: 0 degrees gives 10^0+9 = 10, and 265 degrees gives 10^4.31+9, about
                 // 20426. MinValue and MaxValue are not used here.
                 if (scaleType == GuiAdjustScale.Log) {
-                    value = (float)Math.Pow(10, 4.31 * (currentAngle / 265)) + 9;
+                    value = (float)Math.Pow(10, 4.31 * (currentAngle / maxAngle)) + 9;
                 } else if (scaleType == GuiAdjustScale.Scaled) {
                     double zero = zero_point;
                     double zero_val = -12;
@@ -352,7 +352,7 @@ namespace Calderix.GUI {
 
                 } else {
                     // Linear mapping: with a range of 0 to 100, 132.5 degrees gives 50.
-                    value = (max_value - min_value) * (currentAngle / 265) + min_value;
+                    value = (max_value - min_value) * (currentAngle / maxAngle) + min_value;
                 }
 
                 update = true;
@@ -454,7 +454,7 @@ namespace Calderix.GUI {
             if (scaleType == GuiAdjustScale.Log) {
                 // Divides by the 4.31 that MouseMove multiplies by. Values of 9 or less produce a
                 // NaN or negative log.
-                currentAngle = (float)Math.Round((double)(265 * (Math.Log10(value - 9) / 4.31)));
+                currentAngle = (float)Math.Round(maxAngle * (Math.Log10(value - 9) / 4.31));
             } else if (scaleType == GuiAdjustScale.Scaled) {
                 double zero = zero_point;
                 double zero_val = -12;
@@ -468,7 +468,7 @@ namespace Calderix.GUI {
                     }
 
                     if (k1 != 0) {
-                        currentAngle = (int)Math.Round((double)((k1 * (value - zero_val)) + zero));
+                        currentAngle = (int)Math.Round((k1 * (value - zero_val)) + zero);
                     } else {
                         currentAngle = max_range;
                     }
@@ -479,7 +479,7 @@ namespace Calderix.GUI {
                     }
 
                     if (k2 != 0) {
-                        currentAngle = (int)Math.Round((double)((k2 * (value - min_value)) + 0));
+                        currentAngle = (int)Math.Round((k2 * (value - min_value)) + 0);
                     } else {
                         currentAngle = 0;
                     }
@@ -495,7 +495,7 @@ namespace Calderix.GUI {
                 if (val < min_value) {
                     val = min_value;
                 }
-                currentAngle = (float)Math.Round((double)((val - min_value) * 265 / (max_value - min_value)));
+                currentAngle = (float)Math.Round((val - min_value) * maxAngle / (max_value - min_value));
             }
 
             // During a drag only currentAngle changes, so the mouse origin stays valid.

@@ -340,7 +340,7 @@ namespace Calderix.GUI
                 else if (e.Button == MouseButtons.Right)
                 {
                     //beim right Click
-                    rightMouseClick(new Point(e.X, e.Y)); ;
+                    rightMouseClick(new Point(e.X, e.Y));
                 }
             }
         }
@@ -350,11 +350,11 @@ namespace Calderix.GUI
         /// </summary>
         private void willEdit()
         {
-            foreach (DataType sdgDataType in ConnectedData)
+            foreach (DataType data in ConnectedData)
             {
-                if (sdgDataType is Volume)
+                if (data is Volume)
                 {
-                    ((Volume)sdgDataType).EmitWillEdit();
+                    ((Volume)data).EmitWillEdit();
                 }
             }
         }
@@ -472,7 +472,7 @@ namespace Calderix.GUI
                             // is active. Other data is always written.
                             if (status.GetChannelStatus(((Volume)data).Channel))
                             {
-                                ((Volume)data).Gain = (double)this.value;
+                                ((Volume)data).Gain = this.value;
                             }
                         }
                         else
@@ -484,7 +484,7 @@ namespace Calderix.GUI
                                 ((Volume)data).DisableLinks();
                             }
 
-                            ((Volume)data).Gain = (double)this.value;
+                            ((Volume)data).Gain = this.value;
 
                             if (isGroup)
                             {
@@ -499,12 +499,12 @@ namespace Calderix.GUI
                         {
                             if (status.GetChannelStatus(((Routing)data).Channel))
                             {
-                                ((Routing)data).Gain = (double)this.value;
+                                ((Routing)data).Gain = this.value;
                             }
                         }
                         else
                         {
-                            ((Routing)data).Gain = (double)this.value;
+                            ((Routing)data).Gain = this.value;
                         }
                     }
                     if (data is Filter)
@@ -515,13 +515,13 @@ namespace Calderix.GUI
                         {
                             if (status.GetChannelStatus(((Filter)data).Channel))
                             {
-                                ((Filter)data).Gain = (double)this.value;
+                                ((Filter)data).Gain = this.value;
                                 ((Filter)data).On = true;
                             }
                         }
                         else
                         {
-                            ((Filter)data).SetGain((double)this.value);
+                            ((Filter)data).SetGain(this.value);
                         }
                     }
                     if (data is Generator)
@@ -530,12 +530,12 @@ namespace Calderix.GUI
                         {
                             if (status.GetChannelStatus(((Generator)data).Channel))
                             {
-                                ((Generator)data).Gain = (double)this.value;
+                                ((Generator)data).Gain = this.value;
                             }
                         }
                         else
                         {
-                            ((Generator)data).Gain = (double)this.value;
+                            ((Generator)data).Gain = this.value;
                         }
                     }
                 }
