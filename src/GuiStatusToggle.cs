@@ -90,24 +90,22 @@ namespace Calderix.GUI
             // id 0 for each generator found.
             if ((!this.value) && (functionStatusType == FunctionStatusType.Generator))
             {
-                foreach (var o in ConnectedData)
+                foreach (var data in ConnectedData)
                 {
-                    GeneratorSwitch generatorSwitch = o as GeneratorSwitch;
+                    GeneratorSwitch generatorSwitch = data as GeneratorSwitch;
                     if (generatorSwitch != null)
                     {
-                        GeneratorSwitch genSw = generatorSwitch;
-                        genSw.On = false;
+                        generatorSwitch.On = false;
                         lastStatusId = 0;
                         // imgList always holds key 0; an empty image list gets the blank pair there.
                         on = imgList[0].ImgOn;
                         off = imgList[0].ImgOff;
                         update = true;
                     }
-                    Generator generator = o as Generator;
+                    Generator generator = data as Generator;
                     if (generator != null)
                     {
-                        Generator gen = generator;
-                        gen.Flags = 0;
+                        generator.Flags = 0;
                         lastStatusId = 0;
                         on = imgList[0].ImgOn;
                         off = imgList[0].ImgOff;
@@ -208,7 +206,7 @@ namespace Calderix.GUI
                     DataType d = null;
                     try
                     {
-                        d = (DataType)ConnectedData[i];
+                        d = ConnectedData[i];
                     }
                     catch
                     {
@@ -538,16 +536,16 @@ namespace Calderix.GUI
                     // displayed status mid-click.
                     locked = true;
 
-                    foreach (var a in ConnectedData)
+                    foreach (var data in ConnectedData)
                     {
 
                         bool changeChannelData = false;
 
                         // Channel-bound data on an ungrouped toggle is only written when its
                         // channel status is set.
-                        if ((a.EditOnlyIfChannelActive) && (isNoGroup))
+                        if ((data.EditOnlyIfChannelActive) && (isNoGroup))
                         {
-                            if (status.GetChannelStatus(a.Channel))
+                            if (status.GetChannelStatus(data.Channel))
                             {
                                 changeChannelData = true;
                             }
@@ -565,11 +563,10 @@ namespace Calderix.GUI
                             if ((!this.value) && (functionStatusType == FunctionStatusType.Generator))
                             {
                                 //Disable individual generator
-                                GeneratorSwitch generatorSwitch = a as GeneratorSwitch;
+                                GeneratorSwitch generatorSwitch = data as GeneratorSwitch;
                                 if (generatorSwitch != null)
                                 {
-                                    GeneratorSwitch gen = generatorSwitch;
-                                    gen.On = false;
+                                    generatorSwitch.On = false;
                                     lastStatusId = 0;
                                     on = imgList[0].ImgOn;
                                     off = imgList[0].ImgOff;
@@ -577,11 +574,10 @@ namespace Calderix.GUI
                                 }
 
                                 //Disable dynamic HP-C11 generator
-                                Generator generator = a as Generator;
+                                Generator generator = data as Generator;
                                 if (generator != null)
                                 {
-                                    Generator gen = generator;
-                                    gen.Flags = 0;
+                                    generator.Flags = 0;
                                     lastStatusId = 0;
                                     on = imgList[0].ImgOn;
                                     off = imgList[0].ImgOff;

@@ -32,7 +32,7 @@ namespace Calderix.GUI
     {
       base.OnKeyPress(e);
       // Space bar toggles the selected node like a click.
-      if ((int) e.KeyChar != 32)
+      if (e.KeyChar != ' ')
         return;
       TreeNode selectedNode = this.SelectedNode;
       if (selectedNode == null)
@@ -66,18 +66,18 @@ namespace Calderix.GUI
     /// </summary>
     private void nodeFindMixedState(TreeNode node)
     {
-      bool flag = false;
+      bool mixed = false;
       for (; node.Parent != null; node = node.Parent)
       {
-        foreach (TreeNode node1 in node.Parent.Nodes)
+        foreach (TreeNode sibling in node.Parent.Nodes)
         {
-          flag |= node1.Checked != node.Checked;
-          foreach (TreeNode node2 in node1.Nodes)
-            flag |= node2.Checked != node.Checked;
+          mixed |= sibling.Checked != node.Checked;
+          foreach (TreeNode siblingChild in sibling.Nodes)
+            mixed |= siblingChild.Checked != node.Checked;
         }
         // The flag is not reset per level, so once mixed, every higher ancestor is marked mixed
         // too.
-        if (flag)
+        if (mixed)
         {
           node.Parent.Checked = false;
           node.Parent.StateImageIndex = 2;
@@ -121,7 +121,7 @@ namespace Calderix.GUI
     private Bitmap getCheckBoxBmp(int index)
     {
       Bitmap image = new Bitmap(16, 16);
-      Graphics graphics = Graphics.FromImage((Image) image);
+      Graphics graphics = Graphics.FromImage(image);
       CheckBoxState checkBoxState = CheckBoxState.UncheckedNormal;
       switch (index)
       {
