@@ -51,7 +51,7 @@ namespace Calderix.GUI
             if (this.Delete != null) {
                 // The connected data is cleared before Delete is raised, so handlers see an empty
                 // list.
-                base.ConnectedData.Clear();
+                this.ConnectedData.Clear();
                 this.Delete(this, new EventArgs());
             }
         }
@@ -65,7 +65,7 @@ namespace Calderix.GUI
         /// <summary>
         /// Only buttons of the Preset type are preset buttons.
         /// </summary>
-        public bool IsPresetButton { get { return base.type == GuiToggleType.Preset; } }
+        public bool IsPresetButton { get { return this.type == GuiToggleType.Preset; } }
 
         public void ResetPresetList() {
             if (this.presetList != null) {
@@ -181,7 +181,7 @@ namespace Calderix.GUI
             }
         }
 
-        public System.Collections.Generic.List<Calderix.Communication.Types.DataType> ConnectedDataList { get { return this.ConnectedData; } }
+        public List<DataType> ConnectedDataList { get { return this.ConnectedData; } }
 
         /// <summary>
         /// In move mode the button is drawn at 30% alpha; the new ImageAttributes replaces the one
@@ -211,14 +211,14 @@ namespace Calderix.GUI
             }
         }
 
-        protected override void rightMouseClick(System.Drawing.Point mouse) {
+        protected override void rightMouseClick(Drawing.Point mouse) {
             base.rightMouseClick(mouse);
 
             // Opening the menu cancels any armed move mode.
             moveActive = false;
 
             if (this.menu != null) {
-                this.menu.Show(base.Host, mouse);
+                this.menu.Show(this.Host, mouse);
             }            
         }
     }

@@ -502,8 +502,8 @@ namespace Calderix.GUI
 			{
 				lock (elements)
 				{
-					elements.Remove((GuiElementBase)selectedWidget);
-					elements.Add((GuiElementBase)selectedWidget);
+					elements.Remove(selectedWidget);
+					elements.Add(selectedWidget);
 				}
 			}
 
@@ -699,7 +699,7 @@ namespace Calderix.GUI
 		{
 			lock (elements)
 			{
-				elements.Remove((GuiElementBase)exclusiveWidget);
+				elements.Remove(exclusiveWidget);
 			}
 			// ResetConnectedData is called after removal; selection is cleared because the removed
 			// widget may be the selected one.

@@ -13,7 +13,7 @@ namespace Calderix.GUI
     /// </summary>
     public sealed class GuiText : GuiElementBase
     {
-        public GuiElementBase.GuiTextType TextType;
+        public GuiTextType TextType;
         private Font font;
 
         private String text;
@@ -114,7 +114,7 @@ namespace Calderix.GUI
         {
             if (sender is Controls)
             {
-                if (TextType == GuiElementBase.GuiTextType.Temperature)
+                if (TextType == GuiTextType.Temperature)
                 {
                     System.Globalization.NumberFormatInfo provider = new System.Globalization.NumberFormatInfo();
                     provider.NumberDecimalSeparator = ".";
@@ -128,7 +128,7 @@ namespace Calderix.GUI
                         this.Text = "Temperature: n/a";
                     }
                 }
-                else if (TextType == GuiElementBase.GuiTextType.InputContact)
+                else if (TextType == GuiTextType.InputContact)
                 {
                     if (index >= 1 && index <= 8)
                     {
@@ -148,7 +148,7 @@ namespace Calderix.GUI
                         this.Text = "Error";
                     }
                 }
-                else if (TextType == GuiElementBase.GuiTextType.Voltage)
+                else if (TextType == GuiTextType.Voltage)
                 {
                     int voltage = ((Controls)sender).Voltage;
                     // Values outside 0 to 127 are shown as n/a.
